@@ -1,0 +1,47 @@
+using System;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Xamarin.Essentials;
+using FourTwelve2.Resources;
+
+namespace FourTwelve2
+{
+    public class AgePromptPage : ContentPage
+    {
+        private Label _currentAgeLabel;
+        private int _currentAge;
+
+        private async void OnCloseClicked(object sender, EventArgs e)
+        {
+            var today = DateTime.Today;
+
+            int age = today.Year - _currentAge;
+
+            MessagingCenter.Send<AgePromptPage, int>(this, "AgeResponse", age);
+            await Navigation.PopModalAsync();
+        }
+
+        private void OnSliderChanged(object sender, ValueChangedEventArgs e)
+        {
+            int age = (int)Math.Round(e.NewValue);
+            _currentAge = age;
+            var currentAgeText = age == 18 ? "18+" : age.ToString();
+            _currentAgeLabel.Text = $"{AppTexts.Age}: {currentAgeText}";
+        }
+
+        static bool IsApple()
+        {
+            var p = DeviceInfo.Platform;
+
+            if (p == DevicePlatform.iOS || p == DevicePlatform.watchOS || p == DevicePlatform.tvOS)
+            {
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,247 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Shapes;
+using System.Windows.Input;
+using System.Collections.Generic;
+
+namespace FourTwelve2
+{
+    public partial class ColorRowViewAndroid2 : ColorRowViewBase
+    {
+        private readonly Grid _rootGrid;
+        private readonly GameColor _color;
+        private readonly double _largeFontsize;
+        private readonly Label[] _btns;
+        private readonly Frame[] _frames;
+        private readonly Shape[] _shapes;
+        private ConnectedFieldsProxy _connectedFieldsProxy;
+
+        private readonly ICommand _command;
+        private readonly int _fieldClass;
+        private ColorRowModel _model;
+        private readonly FontSizes _fontSizes;
+        private readonly FBColors _fbColors;
+        private readonly Thickness _additionalMargin;
+        private readonly GameSettings _gameSettings;
+
+        private readonly FBColors _nrColors = new FBColors(Color.Gainsboro, Color.FromRgb(64, 64, 64));
+
+        public ColorRowViewAndroid2(ColorRowModel model,
+                                   ICommand command,
+                                   int fieldClass,
+                                   GameSettings settings,
+                                   FontSizes fontSizes,
+                                   FBColors fbColors,
+                                   Thickness additionalMargin,
+                                   ConnectedFieldsProxy connectedFieldsProxy)
+        {
+            _model = model;
+            _color = model.Color;
+            _command = command;
+            _fieldClass = fieldClass;
+            _largeFontsize =
+                Device.GetNamedSize(NamedSize.Large, typeof(Label));
+            _fontSizes = fontSizes;
+            _fbColors = fbColors;
+            _additionalMargin = additionalMargin;
+            _gameSettings = settings;
+            _btns = new Label[12];
+            _frames = new Frame[12];
+            _shapes = new Shape[36];
+            _rootGrid = new Grid();
+            _connectedFieldsProxy = connectedFieldsProxy;
+            CreateGrid();
+        }
+
+        internal View Root => _rootGrid;
+
+        private FBColors FbColors => _fbColors;
+
+        internal override void ResetRow(ColorRowModel model, ConnectedFieldsProxy connectedFieldsProxy)
+        {
+            _model = model;
+            _connectedFieldsProxy = connectedFieldsProxy;
+
+            var root = Root;
+            if (!_model.HasMixedColors && !_gameSettings.DarkMode)
+            {
+                root.BackgroundColor = GameColors.GetColor(_color);
+            }
+            else
+            {
+                root.BackgroundColor = FbColors.Background;
+            }
+
+            var enableStupidMode = _gameSettings.EnableAccessibility;
+            var numbers = _model.Numbers;
+            for (int j = 0; j < 11; ++j)
+            {
+                var btnnr = numbers[j];
+                var btn = _btns[j];
+
+                if (j == 0 & enableStupidMode)
+                {
+                    btn.Text = $"{btnnr}̣";
+                }
+                else
+                {
+                    btn.Text = $"{btnnr}";
+                }
+                var clr = _model.GetColor(j);
+                if (j == 10 & enableStupidMode)
+                {
+                    HideButton(btn);
+                }
+                else
+                {
+                    btn.TextColor = clr;
+                }
+
+                _frames[j].BackgroundColor = clr;
+                ((Frame)_frames[j].Content).BackgroundColor = clr;
+                UpdateShapes(j);
+            }
+            _btns[11].Text = "";
+        }
+
+        internal override void UpdateFields(IEnumerable<int> crosses)
+        {
+            var lastIndex = -1;
+            var enableCrosses = _gameSettings.EnableCrosses;
+            var enableAccessibility = _gameSettings.EnableAccessibility;
+            var numbers = _model.Numbers;
+
+            var cntCrosses = 0;
+            foreach(var cross in crosses)
+            {
+                var btnnr = cross % 100;
+
+                for (int ii = lastIndex + 1; ii < btnnr; ++ii)
+                {
+                    HideButton(_btns[ii]);
+                    _btns[ii].Text = $"{numbers[ii]}";
+                }
+                var btn = _btns[btnnr];
+                if (btnnr < 11)
+                {
+                    if (enableCrosses)
+                    {
+                        btn.Text = "X";
+                    }
+                    else
+                    {
+                        btn.Text = $"{numbers[btnnr]}";
+                    }
+                    btn.TextColor = FbColors.Foreground;
+                    cntCrosses += 1;
+                }
+                else if (lastIndex == 10)
+                {
+                    btn.Text = "😎";
+                }
+                else
+                {
+                    btn.Text = "🔒";
+                }
+                lastIndex = btnnr;
+            }
+
+            if (lastIndex < 11)
+            {
+                for (int ii = lastIndex + 1; ii < 11; ++ii)
+                {
+                    if (enableAccessibility && ii == 10 & cntCrosses < 5)
+                    {
+                        HideButton(_btns[ii]);
+                        _btns[ii].Text = $"{numbers[ii]}";
+                    }
+                    else
+                    {
+                        ShowButton(_btns[ii], ii);
+                    }
+                }
+                
+                if (enableAccessibility && lastIndex+1 < 11)
+                {
+                    if (lastIndex < 9 || cntCrosses >= 5)
+                    {
+                        _btns[lastIndex+1].Text = $"{numbers[lastIndex+1]}̣";
+                    }
+                }
+                _btns[11].Text = string.Empty;
+            }
+        }
+
+        private void HideButton(Label btn)
+        {
+            btn.TextColor = _gameSettings.DarkMode
+                ? _nrColors.Background
+                : _nrColors.Foreground;
+        }
+
+        private void ShowButton(Label btn, int btnIndex)
+        {
+            var numbers = _model.Numbers;
+            btn.Text = numbers[btnIndex].ToString();
+            btn.TextColor = _model.GetColor(btnIndex);
+        }
+
+        internal override void RenewAppearance()
+        {
+            var root = _rootGrid;
+            var clr = _model.GetColor();
+            if (!_model.HasMixedColors && !_gameSettings.DarkMode)
+            {
+                root.BackgroundColor = clr;
+            }
+            else
+            {
+                root.BackgroundColor = FbColors.Background;
+            }
+            for (int ii = 0; ii < 11; ++ii)
+            {
+                var btn = _btns[ii];
+                btn.BackgroundColor = FbColors.Background;
+                btn.FontSize = _fontSizes.ButtonLarge;
+                var frm = _frames[ii];
+                var clr2 = _model.GetColor(ii);
+
+                frm.BackgroundColor = clr2;
+                ((Frame)frm.Content).BackgroundColor = clr2;
+
+                UpdateShapes(ii);
+            }
+            _btns[11].BackgroundColor = clr;
+            _btns[11].FontSize = _fontSizes.ButtonMedium * 1.66;
+            _frames[11].BackgroundColor = clr;
+        }
+
+        private void UpdateShapes(int col)
+        {
+            var fld = _connectedFieldsProxy.GetConnectedField(_fieldClass + col);
+            if (fld < 0)
+            {
+                _shapes[col * 3].IsVisible = false;
+                _shapes[col * 3 + 1].IsVisible = false;
+                _shapes[col * 3 + 2].IsVisible = false;
+                return;
+            }
+
+            var sh1 = _shapes[col * 3];
+            sh1.IsVisible = true;
+            sh1.Stroke = FbColors.ForegroundBrush;
+
+            var fld2 = fld.CompareTo(_fieldClass + col);
+            var morePadding = fld2 > 0;
+
+            var sh2 = _shapes[col * 3 + 1];
+            sh2.IsVisible = fld2 != 0;
+            sh2.Stroke = FbColors.ForegroundBrush;
+            sh2.VerticalOptions = morePadding ? LayoutOptions.End : LayoutOptions.Start;
+
+            var sh3 = _shapes[col * 3 + 2];
+            sh3.IsVisible = fld2 != 0;
+            sh3.Stroke = FbColors.BackgroundBrush;
+            sh3.VerticalOptions = morePadding ? LayoutOptions.End : LayoutOptions.Start;
+        }
+    }
+}
