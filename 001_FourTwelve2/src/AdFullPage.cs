@@ -50,6 +50,22 @@ namespace FourTwelve2
             return false;
         }
 
+        /// <summary>The close button, once the countdown is over.</summary>
+        void EnableClose()
+        {
+            var closeButton = new Button
+            {
+                Text = _crossInCircle,
+                FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Button)),
+                TextColor = _fbColors.Foreground,
+                BackgroundColor = _fbColors.Background,
+                HorizontalOptions = LayoutOptions.End,
+                VerticalOptions = LayoutOptions.Start,
+            };
+            closeButton.Clicked += OnCloseButtonClicked;
+            _root.Children.Add(closeButton);
+        }
+
         private void OnCloseButtonClicked(object sender, EventArgs e)
         {
             DependencyService.Get<IUserSettings>()?.SetIsShowingInterstitial(true);

@@ -12,6 +12,29 @@ namespace FourTwelve2
         private Label _currentAgeLabel;
         private int _currentAge;
 
+        public AgePromptPage()
+        {
+            _currentAgeLabel = new Label
+            {
+                Text = $"{AppTexts.Age}: 0",
+                FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
+                HorizontalOptions = LayoutOptions.Center
+            };
+
+            var slider = new Slider(0, 18, 0);
+            slider.ValueChanged += OnSliderChanged;
+
+            var closeButton = new Button { Text = AppTexts.Ok };
+            closeButton.Clicked += OnCloseClicked;
+
+            Content = new StackLayout
+            {
+                VerticalOptions = LayoutOptions.Center,
+                Padding = new Thickness(40),
+                Children = { _currentAgeLabel, slider, closeButton }
+            };
+        }
+
         private async void OnCloseClicked(object sender, EventArgs e)
         {
             var today = DateTime.Today;

@@ -23,7 +23,7 @@ namespace FourTwelve2
         public override string ToString()
         {
             var model = GameVariants.GetName(Model);
-            var result = Extension == GameExtension.None || Variant == ExtensionVariant.None
+            var result = Extension == GameExtension.None || Variant == ExtensionVariant.Default
                 ? model
                 : Extension == GameExtension.Con2
                 ? $"{model} / Odo-{GetDisplayName()}"
@@ -70,7 +70,7 @@ namespace FourTwelve2
                 case ExtensionVariantChoice.E:
                     return "E";
                 case ExtensionVariantChoice.Rnd:
-                    return Variant == ExtensionVariant.None
+                    return Variant == ExtensionVariant.Default
                         ? "#"
                         : $"#{Variant}";
                 default:
@@ -311,7 +311,7 @@ namespace FourTwelve2
         private void SanitizeVariant()
         {
             // use case 0 => ExtensionVariant.A instead
-            if (Variant == ExtensionVariant.None && Extension != GameExtension.None)
+            if (Variant == ExtensionVariant.Default && Extension != GameExtension.None)
             {
                 Variant = ExtensionVariant.A;
             }

@@ -52,6 +52,94 @@ namespace FourTwelve2
             CreateGrid();
         }
 
+        /// <summary>
+        /// Twelve tappable columns: the eleven numbers and the lock field. A tap sends the field,
+        /// fieldClass + column, to the command. Each number field carries three shapes for linked
+        /// and marked fields, as in ColorRowRenderer.
+        /// </summary>
+        private void CreateGrid()
+        {
+            var grid = _rootGrid;
+            if (!_model.HasMixedColors && !_gameSettings.DarkMode)
+            {
+                grid.BackgroundColor = GameColors.GetColor(_color);
+            }
+            else
+            {
+                grid.BackgroundColor = FbColors.Background;
+            }
+            grid.Padding = _additionalMargin;
+            grid.RowSpacing = 0;
+            grid.ColumnSpacing = 1;
+
+            var dash = new DoubleCollection { 2, 1 };
+            var numbers = _model.Numbers;
+            for (int col = 0; col < 12; ++col)
+            {
+                grid.ColumnDefinitions.Add(new ColumnDefinition());
+                var isLockField = col == 11;
+                var fieldColor = isLockField ? _model.GetColor() : _model.GetColor(col);
+
+                var btn = new Label
+                {
+                    Text = isLockField ? string.Empty : numbers[col].ToString(),
+                    TextColor = fieldColor,
+                    FontFamily = Globals.DefaultFont,
+                    FontSize = isLockField ? _fontSizes.ButtonMedium * 1.66 : _fontSizes.ButtonLarge,
+                    FontAttributes = FontAttributes.Bold,
+                    BackgroundColor = isLockField ? fieldColor : FbColors.Background,
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    VerticalTextAlignment = TextAlignment.Center
+                };
+                _btns[col] = btn;
+
+                var frame = new Frame
+                {
+                    Content = new Frame
+                    {
+                        Content = btn,
+                        BackgroundColor = fieldColor,
+                        HasShadow = false,
+                        Margin = new Thickness(0),
+                        Padding = new Thickness(4)
+                    },
+                    BackgroundColor = fieldColor,
+                    HasShadow = false,
+                    Padding = new Thickness(0),
+                    Margin = new Thickness(0, 2)
+                };
+                frame.GestureRecognizers.Add(new TapGestureRecognizer { Command = _command, CommandParameter = _fieldClass + col });
+                _frames[col] = frame;
+                grid.Children.Add(frame, col, 0);
+
+                if (isLockField)
+                {
+                    continue;
+                }
+
+                var ring = new Ellipse
+                {
+                    WidthRequest = 50,
+                    HeightRequest = 50,
+                    HorizontalOptions = LayoutOptions.Center,
+                    VerticalOptions = LayoutOptions.Center,
+                    StrokeThickness = 3,
+                    StrokeDashArray = dash,
+                    Fill = Brush.Transparent,
+                    InputTransparent = true
+                };
+                var eraser = new Line { StrokeThickness = 8, X1 = 4, X2 = 4, Y1 = 0, Y2 = 16, InputTransparent = true, HorizontalOptions = LayoutOptions.Center };
+                var line = new Line { StrokeThickness = 4, X1 = 2, X2 = 2, Y1 = 0, Y2 = 16, InputTransparent = true, HorizontalOptions = LayoutOptions.Center };
+                _shapes[col * 3] = ring;
+                _shapes[col * 3 + 1] = line;
+                _shapes[col * 3 + 2] = eraser;
+                grid.Children.Add(eraser, col, 0);
+                grid.Children.Add(line, col, 0);
+                grid.Children.Add(ring, col, 0);
+                UpdateShapes(col);
+            }
+        }
+
         internal View Root => _rootGrid;
 
         private FBColors FbColors => _fbColors;

@@ -7,7 +7,7 @@ namespace FourTwelve2
     {
         internal static Thickness GetAdditionalMarginOnIPhoneWithNotch(
             Thickness notchMargin,
-            Thickness defaultMargin)
+            Thickness defaultMargin = default)
         {
             if (DeviceIdiom.Phone == DeviceInfo.Idiom)
             {

@@ -186,6 +186,18 @@ namespace FourTwelve2 {
 		void SetRestorePurchases (bool enabled);
 		bool GetIsVoluntaryAdsEnabled ();
 		void SetIsVoluntaryAdsEnabled (bool enabled);
+
+		enum MessageId {
+			NoServerNews,
+			UpdateAvailable,
+			UpdateSoonAvailable,
+			BugfixAvailable,
+			BugfixSoonAvailable,
+			WorkingOnBugfixPlural,
+			WorkingOnBugfixSingular,
+			ThankYouForBuying,
+			Text
+		}
 	}
 
 	public enum NumberModel {

@@ -538,14 +538,13 @@ namespace FourTwelve2
 
             // Unregister this handler.
             settingsPage.Disappearing -= OnDisappearingSettingsPage;
+            MessagingCenter.Unsubscribe<SettingsPageAndroid, string>(this, "WaitingForSettingsPage");
         }
 
         private void OnSettingsChanged(object sender, string newculture)
         {
             try
             {
-                MessagingCenter.Unsubscribe<SettingsPageAndroid, string>(this, "WaitingForSettingsPage");
-
                 string newCultureId = Languages.GetCultureId(newculture);
                 IUserSettings usersettings = DependencyService.Get<IUserSettings>();
                 usersettings.SaveSelectedLanguage(newCultureId);

@@ -44,8 +44,8 @@ namespace FourTwelve2 {
             var v = GetCurrentVariant();
             var ext = BoardComposition.Extension;
             switch (ext) {
-                case GameExtension.Duplex:
-                case GameExtension.Triplex:
+                case GameExtension.Con2:
+                case GameExtension.Zino:
                     var vi = BoardComposition.Variant;
                     break;
             }

@@ -66,7 +66,7 @@ namespace FourTwelve2
             {
                 Text = "😞",
                 TextColor = FbColors.Foreground,
-                FontFamily = Fonts.FontFailure,
+                FontFamily = Globals.DefaultFont,
                 FontSize = textSizeBtns,
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = FbColors.Background,
@@ -101,7 +101,7 @@ namespace FourTwelve2
             var lblFailCount = new Label
             {
                 Text = "0",
-                FontFamily = Fonts.FontFailure,
+                FontFamily = Globals.DefaultFont,
                 FontSize = textSizeBtns,
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = FbColors.Background,

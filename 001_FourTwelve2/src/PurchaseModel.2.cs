@@ -132,7 +132,7 @@ namespace FourTwelve2
 
 		private void RaisePurchasesChanged()
 		{
-			PurchasesChanged?.BeginInvoke(this, EventArgs.Empty, null, null);
+			Task.Run(() => PurchasesChanged?.Invoke(this, EventArgs.Empty));
 		}
 
 		private void RaisePurchaseFailed(PurchaseError? purchaseError)
@@ -637,11 +637,10 @@ namespace FourTwelve2
 		{
 			switch(gameModel)
 			{
-				case GameModel.Odo:
-				case GameModel.Frida:
-				case GameModel.Emma:
-				case GameModel.Gloria:
-				case GameModel.Doris:
+				case GameModel.Alt6:
+				case GameModel.Alt5:
+				case GameModel.Alt7:
+				case GameModel.Alt4:
 					return true;
 
 				default:

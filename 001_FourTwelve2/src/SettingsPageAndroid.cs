@@ -72,7 +72,7 @@ namespace FourTwelve2
 			Label titleLabel = TitleLbl = new Label
 			{
 				Text = $"{ AppTexts.SettingsMenu } Four Twelve",
-				FontFamily = FontSizes.LabelFontFamily,
+				FontFamily = Globals.DefaultFont,
 				VerticalOptions = LayoutOptions.CenterAndExpand,
 				HorizontalTextAlignment = TextAlignment.Center,
 				FontSize = smallFontSize,
@@ -86,7 +86,7 @@ namespace FourTwelve2
 				Text = "<",
 				HorizontalOptions = LayoutOptions.Start,
 				FontSize = smallFontSize,
-				FontFamily = FontSizes.LabelFontFamily,
+				FontFamily = Globals.DefaultFont,
 				VerticalOptions = LayoutOptions.CenterAndExpand,
 				BackgroundColor = titleLabel.BackgroundColor,
 				TextColor = Color.White,
@@ -154,7 +154,7 @@ namespace FourTwelve2
 				var pickerLang = LangPicker = new Picker();
 				pickerLang.SelectedIndexChanged += Picker1_SelectedIndexChanged;
 				pickerLang.VerticalOptions = LayoutOptions.Center;
-				pickerLang.FontFamily = FontSizes.LabelFontFamily;
+				pickerLang.FontFamily = Globals.DefaultFont;
 				pickerLang.TextColor = FbColors.Foreground;
 				pickerLang.FontSize = boxSize * 0.8;
 				pickerLang.BackgroundColor = FbColors.Background;
@@ -228,7 +228,7 @@ namespace FourTwelve2
 				var picker = FontSizePicker = new Picker();
 				picker.SelectedIndexChanged += Picker2_SelectedIndexChanged;
 				picker.VerticalOptions = LayoutOptions.Center;
-				picker.FontFamily = FontSizes.LabelFontFamily;
+				picker.FontFamily = Globals.DefaultFont;
 				picker.TextColor = FbColors.Foreground;
 				picker.FontSize = boxSize * 0.8;
 				picker.BackgroundColor = FbColors.Background;
@@ -303,7 +303,7 @@ namespace FourTwelve2
 		private void FillLabel(Label label, string text, double labelSize)
 		{
 			label.Text = text;
-			label.FontFamily = FontSizes.LabelFontFamily;
+			label.FontFamily = Globals.DefaultFont;
 			label.VerticalOptions = LayoutOptions.Center;
 			label.FontSize = labelSize;
 			label.TextColor = FbColors.Foreground;

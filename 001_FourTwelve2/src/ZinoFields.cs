@@ -8,7 +8,7 @@ namespace FourTwelve2
 		{
 			_zinoFieldsByVariant = new int[Enum.GetValues(typeof(ExtensionVariant)).Length + 1][];
 
-			_zinoFieldsByVariant[(int)ExtensionVariant.None] = new int[0];
+			_zinoFieldsByVariant[(int)ExtensionVariant.Default] = new int[0];
 			_zinoFieldsByVariant[(int)ExtensionVariant.A] = new[] { 105, 200, 204, 206, 210, 301, 303, 307, 309, 402, 408 };
 			_zinoFieldsByVariant[(int)ExtensionVariant.B] = new[] { 103, 109, 202, 204, 208, 210, 301, 305, 307, 400, 406 };
 			_zinoFieldsByVariant[(int)ExtensionVariant.C] = new[] { 104, 110, 203, 205, 209, 300, 302, 306, 308, 401, 407 };

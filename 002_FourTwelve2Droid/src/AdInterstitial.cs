@@ -1,14 +1,17 @@
 using System;
+using System.Threading.Tasks;
 using Android.Gms.Ads;
 using Android.Gms.Ads.Interstitial;
 using Android.Runtime;
 using Xamarin.Forms;
 using InterstitialAd = Android.Gms.Ads.Interstitial.InterstitialAd;
 
+[assembly: Dependency( typeof( FourTwelve2.Droid.AdInterstitial ) )]
+
 namespace FourTwelve2.Droid
 {
     /// <summary>
-    /// Events are raised with BeginInvoke, so handlers run asynchronously and not on the calling
+    /// Events are raised on the thread pool, so handlers run asynchronously and not on the calling
     /// thread.
     /// </summary>
     [Preserve( AllMembers = true )]
@@ -95,7 +98,7 @@ namespace FourTwelve2.Droid
             // that they only set the flag.
             if( _calledShowAd )
             {
-                AdFailed?.BeginInvoke( this, EventArgs.Empty, null, null ); // Async
+                Task.Run( () => AdFailed?.Invoke( this, EventArgs.Empty ) ); // Async
             }
         }
 
@@ -104,17 +107,17 @@ namespace FourTwelve2.Droid
             // The next load starts before dismissal is reported, so an ad is already on its way
             // when the game asks again.
             NextAd();
-            AdDismissed?.BeginInvoke( this, EventArgs.Empty, null, null ); // Async
+            Task.Run( () => AdDismissed?.Invoke( this, EventArgs.Empty ) ); // Async
         }
 
         private void OnAdLoaded()
         {
-            AdSucceeded?.BeginInvoke( this, EventArgs.Empty, null, null ); // Async
+            Task.Run( () => AdSucceeded?.Invoke( this, EventArgs.Empty ) ); // Async
         }
 
         private void Interstitial_ScreenDismissed( object sender, EventArgs e )
         {
-            AdDismissed?.BeginInvoke( this, EventArgs.Empty, null, null ); // Async
+            Task.Run( () => AdDismissed?.Invoke( this, EventArgs.Empty ) ); // Async
         }
 
 

@@ -6,6 +6,8 @@ using Android.Gms.Ads;
 using Xamarin.Forms;
 using Android.Views;
 
+[assembly: ExportRenderer( typeof( FourTwelve2.AdControlView ), typeof( FourTwelve2.Droid.AdViewRenderer ) )]
+
 namespace FourTwelve2.Droid
 {
     /// <summary>

@@ -8,6 +8,8 @@ using System;
 using System.Linq;
 using Android.Runtime;
 
+[assembly: Dependency( typeof( FourTwelve2.Droid.AdsService ) )]
+
 namespace FourTwelve2.Droid
 {
     [Preserve( AllMembers = true )]
@@ -105,22 +107,22 @@ namespace FourTwelve2.Droid
 
 
         /// <summary>
-        /// Age uses whole years only: adYear 2010 in 2023 gives 13, hence Medium, whatever the
-        /// birthday. 0 means no year given and maps to Lowest. Because the over-120 check comes
-        /// last, a future year gives a negative age and returns Lowest, not Invalid.
+        /// Age uses whole years only: adYear 2010 in 2023 gives 13, hence T, whatever the
+        /// birthday. 0 means no year given and maps to G. Because the over-120 check comes
+        /// last, a future year gives a negative age and returns G, not Unknown.
         /// </summary>
         public AgeRange GetAgeRange( int adYear )
         {
-            if( adYear == 0 ) return AgeRange.Lowest;
+            if( adYear == 0 ) return AgeRange.G;
 
             int age = DateTime.Today.Year - adYear;
 
-            if( age < 8  )  return AgeRange.Lowest;
-            if( age < 13 )  return AgeRange.Lower;
-            if( age < 18 )  return AgeRange.Medium;
-            if( age > 120 ) return AgeRange.Invalid;
+            if( age < 8  )  return AgeRange.G;
+            if( age < 13 )  return AgeRange.PG;
+            if( age < 18 )  return AgeRange.T;
+            if( age > 120 ) return AgeRange.Unknown;
 
-            return AgeRange.Higher;
+            return AgeRange.MA;
         }
 
 

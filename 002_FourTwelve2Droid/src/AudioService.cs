@@ -5,6 +5,8 @@ using System;
 
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(FourTwelve2.Droid.AudioService))]
+
 namespace FourTwelve2.Droid
 {
     [Preserve(AllMembers = true)]
@@ -258,13 +260,13 @@ namespace FourTwelve2.Droid
         {
             switch (sound)
             {
-                case Sound.button_on: return Resource.Raw.audio_android_button_on;
-                case Sound.button_off: return Resource.Raw.audio_android_button_off;
-                case Sound.cb_checked: return Resource.Raw.audio_android_checkbox_on;
-                case Sound.cb_unchecked: return Resource.Raw.audio_android_checkbox_off;
-                case Sound.new_bin: return Resource.Raw.audio_android_new_bin;
-                case Sound.new_column: return Resource.Raw.audio_android_new_column;
-                case Sound.score: return Resource.Raw.audio_android_score;
+                case Sound.Cross: return Resource.Raw.audio_android_button_on;
+                case Sound.ExtraCross: return Resource.Raw.audio_android_button_off;
+                case Sound.Missed: return Resource.Raw.audio_android_checkbox_on;
+                case Sound.Undo: return Resource.Raw.audio_android_checkbox_off;
+                case Sound.RowClosed: return Resource.Raw.audio_android_new_bin;
+                case Sound.HidePoints: return Resource.Raw.audio_android_new_column;
+                case Sound.DoubleCross: return Resource.Raw.audio_android_score;
             }
 
             // Fallback for any Sound value without a mapping.

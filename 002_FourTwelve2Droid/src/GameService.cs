@@ -8,6 +8,8 @@ using Android.Runtime;
 using Xamarin.Forms;
 using static FourTwelve2.FeatureService;
 
+[assembly: Dependency( typeof( FourTwelve2.Droid.GameService ) )]
+
 namespace FourTwelve2.Droid
 {
     [Preserve(AllMembers = true)]
@@ -39,7 +41,7 @@ namespace FourTwelve2.Droid
                     // SecretKey
                     const string SEC_KEY = "YOUR_AWS_SECRET_KEY";
 
-                    Uri uri = new Uri( "https://statistics-api.example/beta/gamestatistics" );
+                    Uri uri = new Uri( Environment.GetEnvironmentVariable( "FOURTWELVE_STATISTICS_URL" ) ?? "https://statistics-api.example/beta/gamestatistics" );
 
                     var signer = new AWS4RequestSigner( ACCESS_KEY, SEC_KEY );
 
