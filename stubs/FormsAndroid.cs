@@ -523,6 +523,8 @@ namespace StandIn
                     return new Size(Math.Min(widthConstraint, 100), 6);
                 case Image _:
                     return new Size(32, 32);
+                case Xamarin.Forms.Shapes.Line line:
+                    return new Size(Math.Max(line.X1, line.X2) + line.StrokeThickness, Math.Max(line.Y1, line.Y2));
                 case ItemsView items:
                     double width = double.IsInfinity(widthConstraint) ? 300 : widthConstraint;
                     double height = ItemsOf(items).Sum(v => v.Measure(width, double.PositiveInfinity, MeasureFlags.IncludeMargins).Request.Height);

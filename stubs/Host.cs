@@ -79,8 +79,9 @@ namespace StandIn
             lock (_timers) { _timers.Add((Clock + interval, interval, callback)); }
         }
 
-        /// <summary>Runs the main thread until nothing is queued and nothing more arrives: a
-        /// while longer when a handler is still running, which may wait for the user.</summary>
+        /// <summary>Runs the main thread until nothing is queued, no background work waits to
+        /// start and nothing more arrives: a while longer when a handler is still running, which
+        /// may wait for the user.</summary>
         public static void Pump(int maxMilliseconds = 15000)
         {
             SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
@@ -93,7 +94,7 @@ namespace StandIn
                     continue;
                 }
                 bool busy = Volatile.Read(ref _pendingOperations) > 0;
-                if (!_posted.WaitOne(busy ? 300 : 40) && _queue.IsEmpty)
+                if (!_posted.WaitOne(busy ? 300 : 50) && _queue.IsEmpty && ThreadPool.PendingWorkItemCount == 0)
                 {
                     return;
                 }

@@ -13,6 +13,8 @@ using Android.Gms.Ads;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Ellipse = Xamarin.Forms.Shapes.Ellipse;
+using Line = Xamarin.Forms.Shapes.Line;
 using Host = StandIn.Host;
 
 namespace StandIn.Device
@@ -21,7 +23,7 @@ namespace StandIn.Device
     {
         public const string Help =
             "tap N | swipe [N] up|down | pick N CHOICE | toggle N | slide N VALUE | answer CHOICE | back | sleep | resume | wait SECONDS | screen | quit"
-            + " ([n] can be tapped or set, (n) is text only, ~text~ is greyed out)";
+            + " ([n] can be tapped or set, (n) is text only, ~text~ is greyed out, ◯ a marked field, ╵ ╷ a link up or down)";
 
         sealed class Item
         {
@@ -72,7 +74,7 @@ namespace StandIn.Device
         }
 
         /// <summary>The screen's texts as they are now, numbered as printed.</summary>
-        public IReadOnlyList<string> Texts => _items.Select(i => i.Text).ToList();
+        public string[] Texts => _items.Select(i => i.Text).ToArray();
 
         /// <summary>The number of the first item on screen whose text is or contains the given
         /// one, or 0.</summary>
@@ -257,7 +259,17 @@ namespace StandIn.Device
             Host.Pump();
 
             var occluders = new List<Item>();
-            Collect(page, Point.Zero, false, occluders);
+            var marks = new List<Item>();
+            Collect(page, Point.Zero, false, occluders, marks);
+            foreach (Item mark in marks.OrderBy(m => m.Element is Ellipse ? 0 : 1))
+            {
+                Item marked = _items.LastOrDefault(i => i.Order < mark.Order && Ancestors(i.Element).Contains(mark.Element.Parent)
+                    && i.Bounds.Left <= mark.Bounds.Center.X && mark.Bounds.Center.X <= i.Bounds.Right);
+                if (marked != null && !marked.Text.EndsWith(mark.Text))
+                {
+                    marked.Text += mark.Text;
+                }
+            }
             _items = _items.Where(i => !occluders.Any(o => o.Order > i.Order && o.Bounds.Contains(i.Bounds.Center)
                     && !Ancestors(i.Element).Contains(o.Element) && !Ancestors(o.Element).Contains(i.Element)))
                 .OrderBy(i => i.Bounds.Center.Y).ToList();
@@ -279,6 +291,10 @@ namespace StandIn.Device
                 text.AppendLine(string.Join("  ", line.OrderBy(i => i.Bounds.Left).Select(item =>
                 {
                     item.Number = ++number;
+                    if (item.Element is SKCanvasView canvas)
+                    {
+                        item.Text = $"⟨drawing: {SaveDrawing(canvas, item.Number)}⟩";
+                    }
                     string shown = item.Text.Replace("\n", "\n      ");
                     return item.Target != null ? $"[{item.Number}] {shown}" : $"({item.Number}) {shown}";
                 })));
@@ -300,6 +316,18 @@ namespace StandIn.Device
             return text.ToString();
         }
 
+        /// <summary>Lays each layout out again, top down, and the views of collection views
+        /// one below the other.</summary>
+        /// <summary>What a drawing shows, as a picture in the data folder.</summary>
+        string SaveDrawing(SKCanvasView canvas, int number)
+        {
+            string path = System.IO.Path.Combine(_dataDir, "screen", $"drawing-{number}.png");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            using SkiaSharp.SKData png = canvas.Snapshot.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100);
+            System.IO.File.WriteAllBytes(path, png.ToArray());
+            return path;
+        }
+
         static void ForceLayout(Element element)
         {
             if (element is Page page)
@@ -310,6 +338,18 @@ namespace StandIn.Device
             {
                 layout.ForceLayout();
             }
+            else if (element is ItemsView items)
+            {
+                double top = 0;
+                foreach (View view in FormsHost.ItemsOf(items))
+                {
+                    Realize(view);
+                    double height = view.Measure(items.Width, double.PositiveInfinity, MeasureFlags.IncludeMargins).Request.Height;
+                    view.Layout(new Rectangle(0, top, items.Width, height));
+                    ForceLayout(view);
+                    top += height;
+                }
+            }
             foreach (Element child in element.LogicalChildren)
             {
                 ForceLayout(child);
@@ -317,7 +357,7 @@ namespace StandIn.Device
         }
 
         /// <summary>Walks the page in drawing order; later items cover earlier ones.</summary>
-        void Collect(Element element, Point origin, bool inScrollView, List<Item> occluders)
+        void Collect(Element element, Point origin, bool inScrollView, List<Item> occluders, List<Item> marks)
         {
             if (!(element is VisualElement visual) || !visual.IsVisible || visual.Opacity <= 0.01)
             {
@@ -335,6 +375,13 @@ namespace StandIn.Device
                 occluders.Add(new Item { Element = visual, Bounds = bounds, Order = order });
             }
 
+            if (visual is Ellipse || visual is Line)
+            {
+                string mark = visual is Ellipse ? "◯" : ((View)visual).VerticalOptions.Alignment == LayoutAlignment.End ? "╷" : "╵";
+                marks.Add(new Item { Text = mark, Element = visual, Bounds = bounds, Order = order });
+                return;
+            }
+
             int before = _items.Count;
             string text = TextOf(visual);
             if (text != null)
@@ -342,33 +389,15 @@ namespace StandIn.Device
                 _items.Add(new Item { Text = text, Element = visual, Target = TargetOf(visual), Bounds = bounds, Order = order });
             }
 
-            IEnumerable<Element> children = visual is ItemsView items ? LayOutItems(items) : element.LogicalChildren;
+            IEnumerable<Element> children = visual is ItemsView items ? FormsHost.ItemsOf(items) : element.LogicalChildren;
             foreach (Element child in children.ToList())
             {
-                Collect(child, topLeft, inScrollView || visual is ScrollView || visual is ItemsView, occluders);
+                Collect(child, topLeft, inScrollView || visual is ScrollView || visual is ItemsView, occluders, marks);
             }
 
             if (_items.Count == before && visual is View view && TargetOf(view) == view)
             {
                 _items.Add(new Item { Text = $"⟨{NameOf(view)}⟩", Element = view, Target = view, Bounds = bounds, Order = order });
-            }
-        }
-
-        IEnumerable<Element> LayOutItems(ItemsView items)
-        {
-            double top = 0;
-            foreach (View view in FormsHost.ItemsOf(items).ToList())
-            {
-                ((IVisualElementController)view).IsPlatformEnabled = true;
-                foreach (VisualElement descendant in view.LogicalChildren.OfType<VisualElement>())
-                {
-                    Realize(descendant);
-                }
-                double height = view.Measure(items.Width, double.PositiveInfinity, MeasureFlags.IncludeMargins).Request.Height;
-                view.Layout(new Rectangle(0, top, items.Width, height));
-                ForceLayout(view);
-                top += height;
-                yield return view;
             }
         }
 
@@ -417,7 +446,7 @@ namespace StandIn.Device
                 case Image image:
                     return image.Source is FileImageSource file ? $"⟨image {file.File}⟩" : null;
                 case SKCanvasView canvas:
-                    return canvas.Snapshot != null ? $"⟨drawing {canvas.Snapshot.Width}×{canvas.Snapshot.Height}⟩" : null;
+                    return canvas.Snapshot != null ? "⟨drawing⟩" : null;
                 default:
                     INativeViewHost renderer = FormsHost.RendererFor(visual);
                     return renderer?.NativeView is AdView ad && ad.IsLoaded && ad.Visibility == Android.Views.ViewStates.Visible
