@@ -70,7 +70,10 @@ namespace FourTwelve.Tests
             try
             {
                 using var phone = new Phone().Start();
-                for (int game = 1; game <= 4; game++)
+                phone.TapField(0, 0);
+                phone.Tap("🎮");
+                phone.Tap("⟨PlayFrame⟩");
+                for (int game = 2; game <= 4; game++)
                 {
                     for (int miss = 0; miss < 4; miss++)
                     {
@@ -87,8 +90,9 @@ namespace FourTwelve.Tests
                 IUserSettings settings = DependencyService.Get<IUserSettings>();
                 Assert.Equal(settings.EnsureUserId(), record.GetProperty("UserId").GetString());
                 Assert.Equal("de-DE", record.GetProperty("Culture").GetString());
-                Assert.Equal(3, record.GetProperty("TotalPlayed").GetInt32());
-                Assert.Equal(3, record.GetProperty("PvTotals")[0].GetInt32());
+                Assert.Equal(2, record.GetProperty("TotalPlayed").GetInt32());
+                Assert.Equal(1, record.GetProperty("TotalStarted").GetInt32());
+                Assert.Equal(2, record.GetProperty("PvTotals")[0].GetInt32());
                 Assert.Equal("a", record.GetProperty("AtoZ").GetString());
                 Assert.Equal("Phone", record.GetProperty("Idiom").GetString());
                 Assert.Equal(1, record.GetProperty("Release").GetInt32());

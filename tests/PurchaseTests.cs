@@ -83,11 +83,16 @@ namespace FourTwelve.Tests
             {
                 phone.Start();
                 phone.Tap("🎮");
-                phone.Tap("⟨HamIcon⟩");
-                phone.Tap("🛒 Erweiterungen");
+                for (int i = 0; i < 4; i++)
+                {
+                    phone.Do("swipe up");
+                }
+                phone.Tap("Kaufen");
                 phone.Tap("Kaufen");
                 Assert.Contains("✅", phone.Device.Texts);
                 phone.Tap("Schließen");
+                Assert.Contains("Spielblatt D", phone.Device.Texts);
+                Assert.DoesNotContain("Kaufen", phone.Device.Texts);
                 phone.Tap("⊗");
                 Assert.DoesNotContain("⟨ad: blank banner⟩", phone.Device.Texts);
             }
@@ -103,7 +108,6 @@ namespace FourTwelve.Tests
             {
                 phone.Do("swipe up");
             }
-            Assert.DoesNotContain("Kaufen", phone.Device.Texts);
             phone.Tap("Odo");
             phone.Tap("⟨PlayFrame⟩");
             Assert.Contains("Spielblatt D / Odo-A", phone.Device.Texts);

@@ -25,6 +25,7 @@ namespace FourTwelve.Tests
             using var phone = new Phone().Start();
             OpenSettings(phone);
             Assert.Contains("[3] Deutsch ▾", phone.Screen);
+            Assert.Contains("Version: 1.0 (1)  User: ", phone.Screen);
             phone.Do("pick 3 English");
             Toggle(phone, "Show crosses instead of numbers");
             Toggle(phone, "Allow undo");

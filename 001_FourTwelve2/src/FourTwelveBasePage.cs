@@ -39,7 +39,6 @@ namespace FourTwelve2
         private ColorRowViewBase[] _rowViews = null!;
         private GameMenuView? _gameMenu;
         private IAdInterstitial? _interstitial;
-        private bool _isStarted;
 
         protected FourTwelveBasePage()
         {
@@ -116,7 +115,6 @@ namespace FourTwelve2
             PopulateRoot();
             RenewAppearance();
             ShowGame();
-            _isStarted = true;
             UpdateScreenLock();
 
             if (AreAdsShown())
@@ -134,10 +132,6 @@ namespace FourTwelve2
 
         public void OnSleep()
         {
-            if (!_isStarted)
-            {
-                return;
-            }
             var props = Application.Current.Properties;
             props[GameStateKey] = _engine.SerializeGame();
             props[HidePointsKey] = _hidePoints;
@@ -179,7 +173,7 @@ namespace FourTwelve2
 
         private void OnFieldTapped(int field)
         {
-            if (!_isStarted || !IsSheetField(field))
+            if (!IsSheetField(field))
             {
                 return;
             }
@@ -420,11 +414,9 @@ namespace FourTwelve2
         /// a copy of the menu's board.</summary>
         private async void OnPlayGame(GameMenuView menu, BoardComposition composition)
         {
-            if (_engine.CurrentState == GameState.GameStarted)
-            {
-                var statistic = GameStatistics.SaveGame(CurrentBoardComposition, _engine.GetScore(0).TotalScore, false, _engine.LastStepDay);
-                await SendStatisticIfDueAsync(statistic);
-            }
+            var statistic = _engine.CurrentState == GameState.GameStarted
+                ? GameStatistics.SaveGame(CurrentBoardComposition, _engine.GetScore(0).TotalScore, false, _engine.LastStepDay)
+                : null;
 
             _engine.NewGame(new BoardComposition().CopyFrom(composition));
             _purchaseModel.SetModelUsed(composition.Model);
@@ -432,6 +424,11 @@ namespace FourTwelve2
             ShowGame();
             UpdateScreenLock();
             ShowAdBetweenGames();
+
+            if (statistic != null)
+            {
+                await SendStatisticIfDueAsync(statistic);
+            }
         }
 
         private async void OnDisplayActionSheetQuestion(GameMenuView menu, List<string> boardNames)
@@ -472,10 +469,6 @@ namespace FourTwelve2
             Device.BeginInvokeOnMainThread(async () =>
             {
                 _purchaseModel.SetDirtyHasAnythingPurchased();
-                if (!_isStarted)
-                {
-                    return;
-                }
                 _gameVariants = new GameVariants();
                 if (!AreAdsShown())
                 {
