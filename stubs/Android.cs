@@ -55,8 +55,6 @@ namespace Android.OS
 {
     public enum BuildVersionCodes
     {
-        Lollipop = 21,
-        M = 23,
         R = 30,
         Tiramisu = 33,
     }
@@ -104,17 +102,11 @@ namespace Android.Graphics
 
 namespace Android.Util
 {
-    public enum DisplayMetricsDensity
-    {
-        Xhigh = 320,
-    }
-
     public class DisplayMetrics : Java.Lang.Object
     {
-        public DisplayMetricsDensity DensityDpi => (DisplayMetricsDensity)(int)(160 * Host.Density);
+        public int DensityDpi => (int)(160 * Host.Density);
         public float Density => Host.Density;
         public float ScaledDensity => Host.Density;
-        public int WidthPixels => Host.WidthPixels;
         public int HeightPixels => Host.HeightPixels;
     }
 }
@@ -138,20 +130,16 @@ namespace Android.Content.PM
 
     public enum ScreenOrientation
     {
-        Landscape = 0,
         UserLandscape = 11,
     }
 
     public enum LaunchMode
     {
-        Multiple = 0,
         SingleTop = 1,
     }
 
     public enum Permission
     {
-        Denied = -1,
-        Granted = 0,
     }
 }
 
@@ -242,10 +230,6 @@ namespace Android.App
         {
         }
 
-        protected virtual void OnDestroy()
-        {
-        }
-
         protected virtual void OnSaveInstanceState(Bundle outState)
         {
         }
@@ -262,11 +246,6 @@ namespace Android.App
         public virtual void OnBackPressed()
         {
             Host.MoveTaskToBack();
-        }
-
-        public void Finish()
-        {
-            Host.Post(() => Host.Finish(this));
         }
 
         internal void PerformCreate(Bundle state)
@@ -297,7 +276,6 @@ namespace Android.App
             OnStop();
         }
 
-        internal void PerformDestroy() => OnDestroy();
     }
 }
 
@@ -320,7 +298,6 @@ namespace Android.Views
     [Flags]
     public enum SystemUiFlags
     {
-        Visible = 0,
         LowProfile = 1,
         HideNavigation = 2,
         Fullscreen = 4,
@@ -332,14 +309,12 @@ namespace Android.Views
 
     public enum StatusBarVisibility
     {
-        Visible = 0,
     }
 
     public enum ViewStates
     {
         Visible = 0,
         Invisible = 4,
-        Gone = 8,
     }
 
     public enum WindowInsetsControllerBehavior
@@ -417,11 +392,8 @@ namespace Android.Views
 
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
 
-        public Android.Graphics.Color BackgroundColor { get; private set; }
-
         public void SetBackgroundColor(Android.Graphics.Color color)
         {
-            BackgroundColor = color;
         }
     }
 
@@ -434,17 +406,11 @@ namespace Android.Views
 
         public class LayoutParams : Java.Lang.Object
         {
-            public const int MatchParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)
             {
-                Width = width;
-                Height = height;
             }
-
-            public int Width { get; }
-            public int Height { get; }
         }
     }
 }

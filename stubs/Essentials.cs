@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -73,9 +72,7 @@ namespace Xamarin.Essentials
 
     public enum DeviceType
     {
-        Unknown,
-        Physical,
-        Virtual,
+        Virtual = 2,
     }
 
     public static class DeviceInfo
@@ -90,21 +87,19 @@ namespace Xamarin.Essentials
 
     public readonly struct DisplayInfo
     {
-        public DisplayInfo(double width, double height, double density)
+        public DisplayInfo(double width, double height)
         {
             Width = width;
             Height = height;
-            Density = density;
         }
 
         public double Width { get; }
         public double Height { get; }
-        public double Density { get; }
     }
 
     public static class DeviceDisplay
     {
-        public static DisplayInfo MainDisplayInfo => new DisplayInfo(Host.WidthPixels, Host.HeightPixels, Host.Density);
+        public static DisplayInfo MainDisplayInfo => new DisplayInfo(Host.WidthPixels, Host.HeightPixels);
     }
 
     /// <summary>Version name and code as the app's manifest gives them.</summary>

@@ -41,7 +41,6 @@ namespace Android.Gms.Ads
         public string MaxAdContentRating { get; private set; } = "";
         public int TagForChildDirectedTreatment { get; private set; } = -1;
         public int TagForUnderAgeOfConsent { get; private set; } = -1;
-        public IList<string> TestDeviceIds { get; private set; } = new List<string>();
 
         public Builder ToBuilder() => new Builder(this);
 
@@ -58,12 +57,10 @@ namespace Android.Gms.Ads
                 _config.MaxAdContentRating = from.MaxAdContentRating;
                 _config.TagForChildDirectedTreatment = from.TagForChildDirectedTreatment;
                 _config.TagForUnderAgeOfConsent = from.TagForUnderAgeOfConsent;
-                _config.TestDeviceIds = from.TestDeviceIds;
             }
 
             public Builder SetTestDeviceIds(IList<string> ids)
             {
-                _config.TestDeviceIds = ids;
                 return this;
             }
 
@@ -131,16 +128,7 @@ namespace Android.Gms.Ads
 
     public class AdSize : Java.Lang.Object
     {
-        AdSize(int width, int height)
-        {
-            Width = width;
-            Height = height;
-        }
-
-        public int Width { get; }
-        public int Height { get; }
-
-        public static AdSize GetCurrentOrientationAnchoredAdaptiveBannerAdSize(Context context, int width) => new AdSize(width, 50);
+        public static AdSize GetCurrentOrientationAnchoredAdaptiveBannerAdSize(Context context, int width) => new AdSize();
     }
 
     public abstract class AdListener : Java.Lang.Object

@@ -163,29 +163,9 @@ namespace StandIn
                     if (previous.NoHistory)
                     {
                         _activities.Remove(previous);
-                        previous.PerformDestroy();
                     }
                 }
             });
-        }
-
-        internal static void Finish(Activity activity)
-        {
-            if (!_activities.Contains(activity))
-            {
-                return;
-            }
-            bool front = activity == CurrentActivity;
-            _activities.Remove(activity);
-            if (front)
-            {
-                activity.PerformPause();
-                CurrentActivity?.PerformRestart();
-                CurrentActivity?.PerformStart();
-                CurrentActivity?.PerformResume();
-                activity.PerformStop();
-            }
-            activity.PerformDestroy();
         }
 
         /// <summary>The home button: the activity in front goes to the background.</summary>
@@ -227,18 +207,6 @@ namespace StandIn
         sealed class MainThreadContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state) => Host.Post(() => d(state));
-
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                if (IsMainThread)
-                {
-                    d(state);
-                    return;
-                }
-                using var done = new ManualResetEventSlim();
-                Host.Post(() => { try { d(state); } finally { done.Set(); } });
-                done.Wait();
-            }
 
             public override void OperationStarted() => Interlocked.Increment(ref _pendingOperations);
 

@@ -15,32 +15,22 @@ namespace Plugin.InAppBilling
     public enum ItemType
     {
         InAppPurchase,
-        Subscription,
     }
 
     public enum PurchaseState
     {
         Purchased,
-        Canceled,
         Purchasing,
-        Failed,
         Restored,
         Deferred,
         PaymentPending,
-        Unknown,
     }
 
     public enum PurchaseError
     {
-        BillingUnavailable,
-        DeveloperError,
-        ItemUnavailable,
-        GeneralError,
         UserCancelled,
         PaymentNotAllowed,
-        ServiceUnavailable,
         AlreadyOwned,
-        NotOwned,
     }
 
     public class InAppBillingPurchaseException : Exception
