@@ -105,9 +105,13 @@ namespace StandIn
         public static void Advance(TimeSpan span)
         {
             TimeSpan end = Clock + span;
+            Pump();
             while (true)
             {
-                Pump();
+                while (_queue.TryDequeue(out Action action))
+                {
+                    Run(action);
+                }
                 (TimeSpan Due, TimeSpan Interval, Func<bool> Callback) next;
                 lock (_timers)
                 {
