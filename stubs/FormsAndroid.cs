@@ -409,7 +409,8 @@ namespace StandIn
             ((IPageController)page).SendAppearing();
         }
 
-        static void Realize(Element element)
+        /// <summary>An element and its children get their native side.</summary>
+        public static void Realize(Element element)
         {
             if (element is VisualElement visual)
             {

@@ -282,13 +282,14 @@ namespace StandIn.Device
                 }
                 lines.Last().Add(item);
             }
-            _items = lines.SelectMany(l => l.OrderBy(i => i.Bounds.Left)).ToList();
+            lines.ForEach(line => line.Sort((a, b) => a.Bounds.Left.CompareTo(b.Bounds.Left)));
+            _items = lines.SelectMany(line => line).ToList();
 
             var text = new StringBuilder($"── {page.GetType().Name} ──\n");
             int number = 0;
             foreach (List<Item> line in lines)
             {
-                text.AppendLine(string.Join("  ", line.OrderBy(i => i.Bounds.Left).Select(item =>
+                text.AppendLine(string.Join("  ", line.Select(item =>
                 {
                     item.Number = ++number;
                     if (item.Element is SKCanvasView canvas)
@@ -316,8 +317,6 @@ namespace StandIn.Device
             return text.ToString();
         }
 
-        /// <summary>Lays each layout out again, top down, and the views of collection views
-        /// one below the other.</summary>
         /// <summary>What a drawing shows, as a picture in the data folder.</summary>
         string SaveDrawing(SKCanvasView canvas, int number)
         {
@@ -328,6 +327,8 @@ namespace StandIn.Device
             return path;
         }
 
+        /// <summary>Lays each layout out again, top down, and the views of collection views
+        /// one below the other.</summary>
         static void ForceLayout(Element element)
         {
             if (element is Page page)
@@ -343,7 +344,7 @@ namespace StandIn.Device
                 double top = 0;
                 foreach (View view in FormsHost.ItemsOf(items))
                 {
-                    Realize(view);
+                    FormsHost.Realize(view);
                     double height = view.Measure(items.Width, double.PositiveInfinity, MeasureFlags.IncludeMargins).Request.Height;
                     view.Layout(new Rectangle(0, top, items.Width, height));
                     ForceLayout(view);
@@ -398,15 +399,6 @@ namespace StandIn.Device
             if (_items.Count == before && visual is View view && TargetOf(view) == view)
             {
                 _items.Add(new Item { Text = $"⟨{NameOf(view)}⟩", Element = view, Target = view, Bounds = bounds, Order = order });
-            }
-        }
-
-        static void Realize(VisualElement element)
-        {
-            ((IVisualElementController)element).IsPlatformEnabled = true;
-            foreach (VisualElement child in element.LogicalChildren.OfType<VisualElement>())
-            {
-                Realize(child);
             }
         }
 
