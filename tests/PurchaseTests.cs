@@ -50,6 +50,21 @@ namespace FourTwelve.Tests
             public Task<bool> AcknowledgePurchaseAsync(string purchaseToken) => Task.FromResult(true);
         }
 
+        /// <summary>Runs the action with the store in place of the unpaid stand-in.</summary>
+        static void WithStore(IInAppBilling store, Action action)
+        {
+            IInAppBilling unpaid = CrossInAppBilling.Current;
+            CrossInAppBilling.Current = store;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                CrossInAppBilling.Current = unpaid;
+            }
+        }
+
         [Fact]
         public void TheProductsPageListsTheStoreAndBuyingFailsUnpaid()
         {
@@ -77,9 +92,7 @@ namespace FourTwelve.Tests
         public void BuyingAdFreeUnlocksBoardsAndOdoAndRemovesAdsAfterARestartToo()
         {
             using var phone = new Phone();
-            IInAppBilling unpaid = CrossInAppBilling.Current;
-            CrossInAppBilling.Current = new PaidStore();
-            try
+            WithStore(new PaidStore(), () =>
             {
                 phone.Start();
                 phone.Tap("🎮");
@@ -95,11 +108,7 @@ namespace FourTwelve.Tests
                 Assert.DoesNotContain("Kaufen", phone.Device.Texts);
                 phone.Tap("⊗");
                 Assert.DoesNotContain("⟨ad: blank banner⟩", phone.Device.Texts);
-            }
-            finally
-            {
-                CrossInAppBilling.Current = unpaid;
-            }
+            });
 
             phone.Restart();
             Assert.DoesNotContain("ads:", phone.Screen);
@@ -181,16 +190,7 @@ namespace FourTwelve.Tests
             using var phone = new Phone();
             var store = new PaidStore();
             store.PurchaseAsync("iap.fourtwelve.adfreesingle", ItemType.InAppPurchase);
-            IInAppBilling unpaid = CrossInAppBilling.Current;
-            CrossInAppBilling.Current = store;
-            try
-            {
-                phone.Start();
-            }
-            finally
-            {
-                CrossInAppBilling.Current = unpaid;
-            }
+            WithStore(store, () => phone.Start());
             Assert.DoesNotContain("── AgePromptPage", phone.Screen);
             Assert.DoesNotContain("⟨ad: blank banner⟩", phone.Device.Texts);
             phone.Restart();
