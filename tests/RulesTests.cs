@@ -60,7 +60,7 @@ namespace FourTwelve.Tests
         public void RulesAndCrossesSurviveTheSavedGame()
         {
             GameEngine engine = Engine(new PlayRules { RowsToGameOver = 3, MinCrossesBeforeCloseRow = 4, MissesToGameOver = 8 }, GameExtension.Zino, ExtensionVariant.C);
-            Play(engine, 104, 300, 906);
+            Play(engine, 104, 105, 106, 107, 110, 300, 906);
             string saved = engine.SerializeGame();
 
             var restored = new GameEngine();
@@ -68,9 +68,10 @@ namespace FourTwelve.Tests
             restored.DeserializeFrom(saved, GameModel.Default);
             BoardComposition composition = restored.GetBoardComposition(0);
             Assert.Equal("3,0,2,0,3,3,4,8", composition.ToSerializedString());
-            Assert.Equal(new[] { 104 }, restored.GetCrosses(0, 1));
+            Assert.Equal(new[] { 104, 105, 106, 107, 110, 111 }, restored.GetCrosses(0, 1));
             Assert.True(restored.IsMissedSet(0, 906));
-            Assert.Equal(3, restored.GetScore(0).ExtraScore);
+            Assert.Equal(6, restored.GetScore(0).ExtraScore);
+            Assert.Equal(engine.GetScore(0).TotalScore, restored.GetScore(0).TotalScore);
             Assert.Equal(saved, restored.SerializeGame());
         }
 

@@ -308,13 +308,14 @@ namespace FourTwelve2
             var maxIndex = MaxMisses + FieldsPerRow * 4;
             var knownFieldValues = new HashSet<int>();
             // Replay stops at the first entry that fails to parse, is out of range, repeats or is
-            // refused, and earlier entries stay. At most 56 entries are read.
+            // refused, and earlier entries stay. An entry that the replay has already crossed
+            // itself (11 after 10) is passed over. At most 56 entries are read.
             for (var i = 0; i < markFields.Length && i < maxIndex; ++i)
             {
                 if (int.TryParse(markFields[i], out var field) &&
                     IsValidField(field) &&
                     knownFieldValues.Add(field) && // Feldwert bisher unbekannt
-                    SetField(field) != GameTransition.None)
+                    (Crosses.Contains(field) || SetField(field) != GameTransition.None))
                     { }
                 else
                     break;
