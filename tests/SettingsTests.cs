@@ -92,7 +92,7 @@ namespace FourTwelve.Tests
             AppTexts.Culture = new CultureInfo("en-GB");
             Assert.Equal("Points", AppTexts.Points);
             AppTexts.Culture = new CultureInfo("it-IT");
-            Assert.Equal("Punkte", AppTexts.Points);
+            Assert.Equal("Punti", AppTexts.Points);
             AppTexts.Culture = new CultureInfo("de-DE");
             Assert.Equal("Punkte", AppTexts.Points);
 
