@@ -75,10 +75,6 @@ namespace Android.OS
 
         public void PutInt(string key, int value) => _values[key] = value;
     }
-
-    public class PersistableBundle : Bundle
-    {
-    }
 }
 
 namespace Android.Graphics
@@ -107,6 +103,7 @@ namespace Android.Util
         public int DensityDpi => (int)(160 * Host.Density);
         public float Density => Host.Density;
         public float ScaledDensity => Host.Density;
+        public int WidthPixels => Host.WidthPixels;
         public int HeightPixels => Host.HeightPixels;
     }
 }
@@ -191,8 +188,7 @@ namespace Android.App
         public static Context Context { get; } = new Application();
     }
 
-    /// <summary>Lifecycle calls come from StandIn.Host in Android's order. As on Android, only
-    /// OnCreate(Bundle) is called at creation.</summary>
+    /// <summary>Lifecycle calls come from StandIn.Host in Android's order.</summary>
     public class Activity : Context
     {
         Bundle _savedState;
@@ -203,11 +199,6 @@ namespace Android.App
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
-        }
-
-        public virtual void OnCreate(Bundle savedInstanceState, PersistableBundle persistentState)
-        {
-            OnCreate(savedInstanceState);
         }
 
         protected virtual void OnStart()
@@ -320,6 +311,7 @@ namespace Android.Views
     public enum WindowInsetsControllerBehavior
     {
         ShowBarsBySwipe = 1,
+        ShowTransientBarsBySwipe = 2,
     }
 
     public sealed class WindowInsets

@@ -128,7 +128,9 @@ namespace Android.Gms.Ads
 
     public class AdSize : Java.Lang.Object
     {
-        public static AdSize GetCurrentOrientationAnchoredAdaptiveBannerAdSize(Context context, int width) => new AdSize();
+        public int Width { get; private set; }
+
+        public static AdSize GetCurrentOrientationAnchoredAdaptiveBannerAdSize(Context context, int width) => new AdSize { Width = width };
     }
 
     public abstract class AdListener : Java.Lang.Object
@@ -138,6 +140,10 @@ namespace Android.Gms.Ads
         }
 
         public virtual void OnAdClosed()
+        {
+        }
+
+        public virtual void OnAdFailedToLoad(LoadAdError error)
         {
         }
     }
@@ -168,7 +174,7 @@ namespace Android.Gms.Ads
 
         public void LoadAd(AdRequest request)
         {
-            Host.Print($"ads: banner {AdUnitId} loaded (blank)");
+            Host.Print($"ads: banner {AdUnitId} loaded (blank, {AdSize?.Width} dp wide)");
             IsLoaded = true;
             Host.Post(() => AdListener?.OnAdLoaded());
         }

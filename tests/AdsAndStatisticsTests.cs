@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
+using Android.Gms.Ads;
 using FourTwelve2;
 using FourTwelve2.Droid;
+using StandIn;
 using StandIn.Device;
 using Xamarin.Forms;
 using Xunit;
@@ -14,12 +17,22 @@ namespace FourTwelve.Tests
     /// server.</summary>
     public class AdsAndStatisticsTests
     {
+        static IEnumerable<AdView> Banners(Element element) =>
+            ((IElementController)element).LogicalChildren.SelectMany(Banners)
+                .Concat(element is AdControlView place && FormsHost.RendererFor(place).NativeView is AdView banner ? new[] { banner } : new AdView[0]);
+
         [Fact]
         public void AnAdultGetsRatedBannersAndAnInterstitialBetweenGames()
         {
             using var phone = new Phone().Start(18);
             Assert.Contains("ads: initialized, max rating MA, child-directed -1, under age of consent 0", phone.Screen);
+            Assert.Contains("ads: banner YOUR_MAIN_PAGE_BANNER_AD_UNIT_ID loaded (blank, 960 dp wide)", phone.Screen);
             Assert.Contains("⟨ad: blank banner⟩", phone.Device.Texts);
+
+            // A banner that fails to load gives its place to the message banner.
+            Banners(FormsHost.CurrentPage).Single().AdListener.OnAdFailedToLoad(new LoadAdError());
+            phone.Do("screen");
+            Assert.DoesNotContain("⟨ad: blank banner⟩", phone.Device.Texts);
 
             phone.Tap("🎮");
             phone.Tap("⟨PlayFrame⟩");

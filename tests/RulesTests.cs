@@ -103,6 +103,14 @@ namespace FourTwelve.Tests
             Assert.Equal(new[] { 204 }, engine.GetCrosses(0, 2));
             Assert.Equal(GameTransition.UndoConnectecCross, engine.PlayStep(0, 104));
             Assert.Empty(engine.GetCrosses(0, 2));
+
+            // The partner taken back takes the field with it; crossed again by hand, it is saved.
+            Play(engine, 104, 204, 204);
+            var restored = new GameEngine();
+            restored.NewGame();
+            restored.DeserializeFrom(engine.SerializeGame(), GameModel.Default);
+            Assert.Equal(new[] { 204 }, restored.GetCrosses(0, 2));
+            Assert.Equal(new[] { 104 }, restored.GetCrosses(0, 1));
         }
     }
 }

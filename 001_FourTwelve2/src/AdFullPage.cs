@@ -37,7 +37,6 @@ namespace FourTwelve2
         bool StartProgress()
         {
             _remainingSeconds--;
-            _remainingSeconds--;
             _progress.ProgressTo(0, (uint)(_remainingSeconds * 1000), Easing.Linear);
             return false;
         }

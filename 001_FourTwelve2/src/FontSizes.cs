@@ -38,6 +38,8 @@ namespace FourTwelve2
             ButtonLarge = 25d * percent;
             ButtonMedium = 21d * percent;
             ButtonMicro = 11d * percent;
+            MenuItem = 17d * percent;
+            MenuGameLabel = 17d * percent;
         }
     }
 }

@@ -170,13 +170,15 @@ namespace FourTwelve2
             else
             {
                 // Only plain crosses take their partner back. The partner's count drops only if
-                // the partner was still present.
+                // the partner was still present. Neither field stays automatic, so a field taken
+                // back and crossed again later is saved.
                 fieldMark = GetConnectedField(field);
                 if (fieldMark != -1)
                 {
                     if (Crosses.Remove(fieldMark))
                         Score.AddCrossCount(fieldMark / 100, -1);
                     _autoFields.Remove(fieldMark);
+                    _autoFields.Remove(field);
                 }
                 Score.AddCrossCount(fieldClass, -1);
             }

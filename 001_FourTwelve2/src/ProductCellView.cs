@@ -33,6 +33,9 @@ namespace FourTwelve2
 
         private View CreateContent(Product product)
         {
+            // A recycled cell keeps none of the last product's views.
+            _image = null; _descriptionLabel = null;
+            _isBusyIndicator = null; _buyBoxView = null; _priceView = null;
             var grid =
                 new Grid
                 {
@@ -399,7 +402,7 @@ namespace FourTwelve2
                     && !is_busy
                     && !_buyOkLabel.IsVisible
                     && product.CanBuy == false;
-                if (_buyOkFrame != null) _buyOkFrame.IsVisible = true;
+                if (_buyOkFrame != null) _buyOkFrame.IsVisible = _buyOkLabel.IsVisible;
             }
         }
 

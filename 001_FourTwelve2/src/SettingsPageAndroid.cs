@@ -390,6 +390,7 @@ namespace FourTwelve2
 				fontIndex = FontSizePercentInts.IndexOf(100);
 			}
 			FontSizePicker.SelectedIndex = fontIndex;
+			RenewFontSizes(FontSizePercentInts[fontIndex]);
 			RenewColors();
 			_inOnAppearing = false;
 		}

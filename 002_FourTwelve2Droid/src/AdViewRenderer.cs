@@ -63,9 +63,9 @@ namespace FourTwelve2.Droid
 
         private AdView CreateNativeAdControl( string bannerId )
         {
-            // Converts pixels to dp: 2400 px at density 3 gives 800 dp.
-            float adHeightDp = this.Resources.DisplayMetrics.HeightPixels / this.Resources.DisplayMetrics.Density;
-            AdSize adSize = AdSize.GetCurrentOrientationAnchoredAdaptiveBannerAdSize( Context, (int)Math.Round( adHeightDp ) );
+            // The banner is as wide as the screen, in dp: 2400 px at density 3 gives 800 dp.
+            float adWidthDp = this.Resources.DisplayMetrics.WidthPixels / this.Resources.DisplayMetrics.Density;
+            AdSize adSize = AdSize.GetCurrentOrientationAnchoredAdaptiveBannerAdSize( Context, (int)Math.Round( adWidthDp ) );
 
             LinearLayout.LayoutParams layoutParams = new LinearLayout.LayoutParams( ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent );
 
@@ -368,6 +368,11 @@ namespace FourTwelve2.Droid
             public override void OnAdLoaded()
             {
                 _owner.OnAdReceived();
+            }
+
+            public override void OnAdFailedToLoad( LoadAdError p0 )
+            {
+                _owner.OnFailedToReceive();
             }
 
             public override void OnAdClosed()

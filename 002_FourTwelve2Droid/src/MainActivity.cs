@@ -23,6 +23,9 @@ namespace FourTwelve2.Droid
         protected override void OnCreate(Bundle savedInstanceState)
         {
             App.ApiLevel = (int)Build.VERSION.SdkInt;
+            // Taken off first, so an activity created again adds each handler only once.
+            AppDomain.CurrentDomain.UnhandledException -= CurrentDomainOnUnhandledException;
+            TaskScheduler.UnobservedTaskException -= TaskSchedulerOnUnobservedTaskException;
             AppDomain.CurrentDomain.UnhandledException += CurrentDomainOnUnhandledException;
             TaskScheduler.UnobservedTaskException += TaskSchedulerOnUnobservedTaskException;
             TabLayoutResource = FourTwelve2.Droid.Resource.Layout.Tabbar;
@@ -100,7 +103,7 @@ namespace FourTwelve2.Droid
                 if (ctr != null)
                 {
                     // A swipe brings the bars back temporarily.
-                    ctr.SystemBarsBehavior = (int) WindowInsetsControllerBehavior.ShowBarsBySwipe;
+                    ctr.SystemBarsBehavior = (int) WindowInsetsControllerBehavior.ShowTransientBarsBySwipe;
                     ctr.Hide(WindowInsets.Type.NavigationBars());
                 }
             }

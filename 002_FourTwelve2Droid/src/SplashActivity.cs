@@ -17,7 +17,7 @@ namespace FourTwelve2.Droid
     {
         private static readonly string TAG = "[412] Splash";
 
-        public override void OnCreate( Bundle savedInstanceState, PersistableBundle persistentState )
+        protected override void OnCreate( Bundle savedInstanceState )
         {
             if( App.ApiLevel < 30 )
             {
@@ -25,7 +25,7 @@ namespace FourTwelve2.Droid
                 Window.AddFlags( WindowManagerFlags.Fullscreen | WindowManagerFlags.KeepScreenOn );
             }
 
-            base.OnCreate( savedInstanceState, persistentState );
+            base.OnCreate( savedInstanceState );
 
             LogDebug( TAG, "SplashActivity.OnCreate" );
 
@@ -74,7 +74,7 @@ namespace FourTwelve2.Droid
                 var wndICtrl = Window.InsetsController;
                 if( wndICtrl != null )
                 {
-                    wndICtrl.SystemBarsBehavior = (Int32)WindowInsetsControllerBehavior.ShowBarsBySwipe;
+                    wndICtrl.SystemBarsBehavior = (Int32)WindowInsetsControllerBehavior.ShowTransientBarsBySwipe;
 
                     // https://developer.android.com/reference/android/view/WindowInsetsController.html#hide(int)
                     wndICtrl.Hide( WindowInsets.Type.NavigationBars() );
