@@ -23,6 +23,14 @@ namespace FourTwelve.Tests
             }
         }
 
+        static GameEngine Restored(string saved)
+        {
+            var engine = new GameEngine();
+            engine.NewGame();
+            engine.DeserializeFrom(saved, GameModel.Default);
+            return engine;
+        }
+
         [Fact]
         public void ClosedRowsEndTheGameAtTheRulesCount()
         {
@@ -63,9 +71,7 @@ namespace FourTwelve.Tests
             Play(engine, 104, 105, 106, 107, 110, 300, 906);
             string saved = engine.SerializeGame();
 
-            var restored = new GameEngine();
-            restored.NewGame();
-            restored.DeserializeFrom(saved, GameModel.Default);
+            GameEngine restored = Restored(saved);
             BoardComposition composition = restored.GetBoardComposition(0);
             Assert.Equal("3,0,2,0,3,3,4,8", composition.ToSerializedString());
             Assert.Equal(new[] { 104, 105, 106, 107, 110, 111 }, restored.GetCrosses(0, 1));
@@ -106,9 +112,7 @@ namespace FourTwelve.Tests
 
             // The partner taken back takes the field with it; crossed again by hand, it is saved.
             Play(engine, 104, 204, 204);
-            var restored = new GameEngine();
-            restored.NewGame();
-            restored.DeserializeFrom(engine.SerializeGame(), GameModel.Default);
+            GameEngine restored = Restored(engine.SerializeGame());
             Assert.Equal(new[] { 204 }, restored.GetCrosses(0, 2));
             Assert.Equal(new[] { 104 }, restored.GetCrosses(0, 1));
         }
