@@ -131,14 +131,14 @@ namespace FourTwelve2
             var fnImage = DeviceInfo.Platform == DevicePlatform.Android ? "icon114.png" : "Icon-114.png";
             var imageSource = ImageSource.FromFile(fnImage);
 
-            Image imgDesert = new Image
+            Image imgIcon = new Image
             {
                 Source = imageSource,
                 Margin = new Thickness(0, 0, 5, 3),
             };
 
             var labelAndPicture = new StackLayout { Orientation = StackOrientation.Horizontal };
-            labelAndPicture.Children.Add(imgDesert);
+            labelAndPicture.Children.Add(imgIcon);
             labelAndPicture.Children.Add(lblDonateThanks);
 
             _progress = new ProgressBar

@@ -39,9 +39,9 @@ namespace FourTwelve2
         {
             var today = DateTime.Today;
 
-            int age = today.Year - _currentAge;
+            int adYear = today.Year - _currentAge;
 
-            MessagingCenter.Send<AgePromptPage, int>(this, "AgeResponse", age);
+            MessagingCenter.Send<AgePromptPage, int>(this, "AgeResponse", adYear);
             await Navigation.PopModalAsync();
         }
 

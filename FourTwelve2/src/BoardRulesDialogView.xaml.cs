@@ -88,15 +88,15 @@ namespace FourTwelve2
 				r.CheckedChanged += OnRadioCheckedChanged;
 			}
 			// A value outside a group's range leaves every radio in that group unchecked.
-			SetGroup1(_playRules.RowsToGameOver);
-			SetGroup2(_playRules.MinCrossesBeforeCloseRow);
-			SetGroup3(_playRules.MissesToGameOver);
+			SetRowsGroup(_playRules.RowsToGameOver);
+			SetCrossesGroup(_playRules.MinCrossesBeforeCloseRow);
+			SetMissesGroup(_playRules.MissesToGameOver);
 			// Colours are set here because the handler skipped them during setup.
 			SetRadioBackground(radios);
 			_isInitializing = false;
 		}
 
-		void SetGroup1(int rows)
+		void SetRowsGroup(int rows)
 		{
 			radio10.IsChecked = (rows == 1);
 			radio11.IsChecked = (rows == 2);
@@ -104,7 +104,7 @@ namespace FourTwelve2
 			radio13.IsChecked = (rows == 4);
 		}
 
-		void SetGroup2(int crosses)
+		void SetCrossesGroup(int crosses)
 		{
 			radio20.IsChecked = (crosses == 3);
 			radio21.IsChecked = (crosses == 4);
@@ -112,7 +112,7 @@ namespace FourTwelve2
 			radio23.IsChecked = (crosses == 6);
 		}
 
-		void SetGroup3(int misses)
+		void SetMissesGroup(int misses)
 		{
 
 			radio30.IsChecked = (misses == 1);

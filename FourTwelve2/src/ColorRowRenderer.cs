@@ -11,7 +11,7 @@ namespace FourTwelve2 {
     /// </summary>
     public class ColorRowRenderer : ContentView {
         private readonly FBColors _nrColors = new FBColors(Color.Gainsboro, Color.FromRgb(64, 64, 64));
-        readonly Grid _rootGrid2;
+        readonly Grid _rootGrid;
         readonly Label[] _btns;
         readonly Frame[] _frames;
         /// <summary>
@@ -23,7 +23,7 @@ namespace FourTwelve2 {
 
         public ColorRowModel RowModel { get; set; }
 
-        internal Grid Root => _rootGrid2;
+        internal Grid Root => _rootGrid;
 
         private FBColors FbColors { get => _fbColors; }
 
@@ -43,31 +43,31 @@ namespace FourTwelve2 {
             _btns = new Label[12];
             _frames = new Frame[12];
             _shapes = new Shape[12 * 3];
-            _rootGrid2 = new Grid();
+            _rootGrid = new Grid();
             _connectedFieldsProxy = connectedFieldsProxy;
             CreateGrid();
         }
 
 
         private void CreateGrid() {
-            var grid2 = Root;
+            var grid = Root;
             var rowModel = this.RowModel;
             if (!rowModel.HasMixedColors && !_gameSettings.DarkMode) {
-                grid2.BackgroundColor = GameColors.GetDarkColor(rowModel.Color);
+                grid.BackgroundColor = GameColors.GetDarkColor(rowModel.Color);
             } else {
-                grid2.BackgroundColor = FbColors.Background;
+                grid.BackgroundColor = FbColors.Background;
             }
-            grid2.Padding = new Thickness(0, 0, 0, 0);
-            grid2.RowSpacing = 0;
-            grid2.ColumnSpacing = 1;
-            grid2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0) });
+            grid.Padding = new Thickness(0, 0, 0, 0);
+            grid.RowSpacing = 0;
+            grid.ColumnSpacing = 1;
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0) });
 
-            var dash2 = new DoubleCollection {
+            var dash = new DoubleCollection {
                 2, 1
             };
             var numbers = rowModel.Numbers;
             for (int f = 0; f < 11; f++) {
-                grid2.ColumnDefinitions.Add(new ColumnDefinition());
+                grid.ColumnDefinitions.Add(new ColumnDefinition());
                 var fieldNr = numbers[f];
                 Color fieldColor = rowModel.GetDarkColor(f);
                 Label btn = new Label() {
@@ -102,12 +102,12 @@ namespace FourTwelve2 {
                     HasShadow = false
                 };
                 _frames[f] = fr;
-                grid2.Children.Add(fr, f + 1, 0);
+                grid.Children.Add(fr, f + 1, 0);
 
 
                 var connectedField = _connectedFieldsProxy.GetConnectedField(_fieldClass+f);
                 var dir = connectedField.CompareTo(_fieldClass + f);
-                var playerIsUp = dir > 0;
+                var partnerIsBelow = dir > 0;
 
                 // Now:
                 // Define the three shapes for each field 
@@ -118,7 +118,7 @@ namespace FourTwelve2 {
                     VerticalOptions = LayoutOptions.Center,
                     Stroke = FbColors.ForegroundBrush,
                     StrokeThickness = 3,
-                    StrokeDashArray = dash2,
+                    StrokeDashArray = dash,
                     Fill = Brush.Transparent,
                     InputTransparent = true,
                     IsVisible = connectedField > 0,
@@ -134,11 +134,11 @@ namespace FourTwelve2 {
                     Y2 = 16,
                     InputTransparent = true,
                     HorizontalOptions = LayoutOptions.Center,
-                    VerticalOptions = playerIsUp ? LayoutOptions.End : LayoutOptions.Start,
+                    VerticalOptions = partnerIsBelow ? LayoutOptions.End : LayoutOptions.Start,
                     IsVisible = connectedField > 0 && dir != 0,
                 };
                 _shapes[f * 3 + 2] = eraserfg;
-                grid2.Children.Add(eraserfg, f + 1, 0);
+                grid.Children.Add(eraserfg, f + 1, 0);
 
                 Line linefg = new Line {
                     Stroke = FbColors.ForegroundBrush,
@@ -149,35 +149,35 @@ namespace FourTwelve2 {
                     Y2 = 16,
                     InputTransparent = true,
                     HorizontalOptions = LayoutOptions.Center,
-                    VerticalOptions = playerIsUp ? LayoutOptions.End : LayoutOptions.Start,
+                    VerticalOptions = partnerIsBelow ? LayoutOptions.End : LayoutOptions.Start,
                     IsVisible = connectedField > 0 && dir != 0,
                 };
                 _shapes[f * 3 + 1] = linefg;
-                grid2.Children.Add(linefg, f + 1, 0);
+                grid.Children.Add(linefg, f + 1, 0);
 
 
-                grid2.Children.Add(btn, f + 1, 0);
-                grid2.Children.Add(yes, f + 1, 0);
+                grid.Children.Add(btn, f + 1, 0);
+                grid.Children.Add(yes, f + 1, 0);
             }
         }
 
         internal void Refresh() {
-            var grid2 = Root;
-            var rm = this.RowModel;
+            var grid = Root;
+            var rowModel = this.RowModel;
             
-            if (!rm.HasMixedColors && !_gameSettings.DarkMode) {
-                grid2.BackgroundColor = GameColors.GetDarkColor(rm.Color);
+            if (!rowModel.HasMixedColors && !_gameSettings.DarkMode) {
+                grid.BackgroundColor = GameColors.GetDarkColor(rowModel.Color);
             } else {
-                grid2.BackgroundColor = FbColors.Background;
+                grid.BackgroundColor = FbColors.Background;
             }
 
-            var brr = rm.Numbers;
+            var numbers = rowModel.Numbers;
             for (var f = 0; f < 11; f++) {
-                var fieldNr = brr[f];
-                var l = _btns[f];
-                l.Text = string.Format("{0}", fieldNr);
-                var dCol = rm.GetDarkColor(f);
-                l.TextColor = dCol;
+                var fieldNr = numbers[f];
+                var btn = _btns[f];
+                btn.Text = string.Format("{0}", fieldNr);
+                var dCol = rowModel.GetDarkColor(f);
+                btn.TextColor = dCol;
                 _frames[f].BackgroundColor = dCol;
 
                 UpdateShapes(f);
@@ -200,16 +200,16 @@ namespace FourTwelve2 {
                 shapeYes.Stroke = FbColors.ForegroundBrush;
 
                 var dir = connectInfo.CompareTo(_fieldClass + col);
-                var playerIsUp = dir > 0;
+                var partnerIsBelow = dir > 0;
                 var shapeFront = _shapes[col * 3 + 1];
                 shapeFront.IsVisible = dir != 0;
                 shapeFront.Stroke = FbColors.ForegroundBrush;
-                shapeFront.VerticalOptions = playerIsUp ? LayoutOptions.End : LayoutOptions.Start;
+                shapeFront.VerticalOptions = partnerIsBelow ? LayoutOptions.End : LayoutOptions.Start;
 
                 var shapeBack = _shapes[col * 3 + 2];
                 shapeBack.IsVisible = dir != 0;
                 shapeBack.Stroke = FbColors.BackgroundBrush;
-                shapeBack.VerticalOptions = playerIsUp ? LayoutOptions.End : LayoutOptions.Start;
+                shapeBack.VerticalOptions = partnerIsBelow ? LayoutOptions.End : LayoutOptions.Start;
             }
         }
     }

@@ -159,23 +159,23 @@ namespace FourTwelve2
                 root.BackgroundColor = FbColors.Background;
             }
 
-            var enableStupidMode = _gameSettings.EnableAccessibility;
+            var enableAccessibility = _gameSettings.EnableAccessibility;
             var numbers = _model.Numbers;
             for (int j = 0; j < 11; ++j)
             {
-                var btnnr = numbers[j];
+                var number = numbers[j];
                 var btn = _btns[j];
 
-                if (j == 0 & enableStupidMode)
+                if (j == 0 & enableAccessibility)
                 {
-                    btn.Text = $"{btnnr}̣";
+                    btn.Text = $"{number}̣";
                 }
                 else
                 {
-                    btn.Text = $"{btnnr}";
+                    btn.Text = $"{number}";
                 }
                 var clr = _model.GetColor(j);
-                if (j == 10 & enableStupidMode)
+                if (j == 10 & enableAccessibility)
                 {
                     HideButton(btn);
                 }
@@ -201,15 +201,15 @@ namespace FourTwelve2
             var cntCrosses = 0;
             foreach(var cross in crosses)
             {
-                var btnnr = cross % 100;
+                var btnIndex = cross % 100;
 
-                for (int ii = lastIndex + 1; ii < btnnr; ++ii)
+                for (int ii = lastIndex + 1; ii < btnIndex; ++ii)
                 {
                     HideButton(_btns[ii]);
                     _btns[ii].Text = $"{numbers[ii]}";
                 }
-                var btn = _btns[btnnr];
-                if (btnnr < 11)
+                var btn = _btns[btnIndex];
+                if (btnIndex < 11)
                 {
                     if (enableCrosses)
                     {
@@ -217,7 +217,7 @@ namespace FourTwelve2
                     }
                     else
                     {
-                        btn.Text = $"{numbers[btnnr]}";
+                        btn.Text = $"{numbers[btnIndex]}";
                     }
                     btn.TextColor = FbColors.Foreground;
                     cntCrosses += 1;
@@ -230,7 +230,7 @@ namespace FourTwelve2
                 {
                     btn.Text = "🔒";
                 }
-                lastIndex = btnnr;
+                lastIndex = btnIndex;
             }
 
             if (lastIndex < 11)
@@ -305,8 +305,8 @@ namespace FourTwelve2
 
         private void UpdateShapes(int col)
         {
-            var fld = _connectedFieldsProxy.GetConnectedField(_fieldClass + col);
-            if (fld < 0)
+            var connectedField = _connectedFieldsProxy.GetConnectedField(_fieldClass + col);
+            if (connectedField < 0)
             {
                 _shapes[col * 3].IsVisible = false;
                 _shapes[col * 3 + 1].IsVisible = false;
@@ -314,22 +314,22 @@ namespace FourTwelve2
                 return;
             }
 
-            var sh1 = _shapes[col * 3];
-            sh1.IsVisible = true;
-            sh1.Stroke = FbColors.ForegroundBrush;
+            var ring = _shapes[col * 3];
+            ring.IsVisible = true;
+            ring.Stroke = FbColors.ForegroundBrush;
 
-            var fld2 = fld.CompareTo(_fieldClass + col);
-            var morePadding = fld2 > 0;
+            var dir = connectedField.CompareTo(_fieldClass + col);
+            var partnerIsBelow = dir > 0;
 
-            var sh2 = _shapes[col * 3 + 1];
-            sh2.IsVisible = fld2 != 0;
-            sh2.Stroke = FbColors.ForegroundBrush;
-            sh2.VerticalOptions = morePadding ? LayoutOptions.End : LayoutOptions.Start;
+            var line = _shapes[col * 3 + 1];
+            line.IsVisible = dir != 0;
+            line.Stroke = FbColors.ForegroundBrush;
+            line.VerticalOptions = partnerIsBelow ? LayoutOptions.End : LayoutOptions.Start;
 
-            var sh3 = _shapes[col * 3 + 2];
-            sh3.IsVisible = fld2 != 0;
-            sh3.Stroke = FbColors.BackgroundBrush;
-            sh3.VerticalOptions = morePadding ? LayoutOptions.End : LayoutOptions.Start;
+            var eraser = _shapes[col * 3 + 2];
+            eraser.IsVisible = dir != 0;
+            eraser.Stroke = FbColors.BackgroundBrush;
+            eraser.VerticalOptions = partnerIsBelow ? LayoutOptions.End : LayoutOptions.Start;
         }
     }
 }

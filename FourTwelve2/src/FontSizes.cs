@@ -6,10 +6,9 @@ namespace FourTwelve2
     {
         public FontSizes()
         {
-            var percent = 1d;
             var usrSettings = DependencyService.Get<IUserSettings>();
             var size = usrSettings?.GetFontSizePercent();
-            percent = (size ?? 100) / 100d;
+            var percent = (size ?? 100) / 100d;
 
             ButtonLarge = 25d * percent;
             ButtonMedium = 21d * percent;
@@ -30,10 +29,9 @@ namespace FourTwelve2
 
         public void Renew()
         {
-            var percent = 1d;
             var usrSettings = DependencyService.Get<IUserSettings>();
             var size = usrSettings?.GetFontSizePercent();
-            percent = (size ?? 100) / 100d;
+            var percent = (size ?? 100) / 100d;
 
             ButtonLarge = 25d * percent;
             ButtonMedium = 21d * percent;

@@ -10,7 +10,7 @@ namespace FourTwelve2 {
     /// both rows on the player overview page
     /// </summary>
     public class GameBoardRenderer : ContentView {
-        bool _gridPopuplated = false;
+        bool _gridPopulated = false;
         private Grid _rootGrid;
         GameVariant[] _gameVariants;
         private ColorRowRenderer[] _rowRenderers = new ColorRowRenderer[Game.RowCount];
@@ -32,8 +32,8 @@ namespace FourTwelve2 {
 
         internal void RenderBoard()
         {
-            if (!_gridPopuplated) {
-                _gridPopuplated = true;
+            if (!_gridPopulated) {
+                _gridPopulated = true;
                 PopulateRoot();
             } else {
                 RedrawBoard();
@@ -42,13 +42,6 @@ namespace FourTwelve2 {
 
         private void RedrawBoard() {
             var v = GetCurrentVariant();
-            var ext = BoardComposition.Extension;
-            switch (ext) {
-                case GameExtension.Con2:
-                case GameExtension.Zino:
-                    var vi = BoardComposition.Variant;
-                    break;
-            }
             _connectedFieldsProxy.CurrentComposition = BoardComposition; 
             for (var r = 0; r < Game.RowCount; r++) {
                 var rowRenderer = _rowRenderers[r];

@@ -60,9 +60,9 @@ namespace FourTwelve2 {
         internal ConnectedFieldsProxy GetConnectedFieldsProxy(int playerIndex) {
             ConnectedFieldsProxy result = null;
             var player = CurrentGame.Player(playerIndex);
-            if (player?.Sheet as PlayerSheetConnected is{} sheetCon) {
+            if (player?.Sheet is PlayerSheetConnected sheetCon) {
                 result = sheetCon.GetConnectedFields(); 
-            } else if (player?.Sheet as PlayerSheetZino is{} sheetZino) {
+            } else if (player?.Sheet is PlayerSheetZino sheetZino) {
                 result = sheetZino.GetConnectedFields(); 
             }
             return result ?? new ConnectedFieldsProxy{};
@@ -119,13 +119,13 @@ namespace FourTwelve2 {
                 // Part 2: day of last step
                 // Part 3: game sheet version 2 of encoded 0,0,7,-,7,-,0,0,7,7,7,7,7,7,-,;
 
-                int a;
-                if (gameParts.Length > 1 && int.TryParse(gameParts[1], out a) && a >= 0 && a <= 2)
-                    CurrentState = (GameState)a;
+                int state;
+                if (gameParts.Length > 1 && int.TryParse(gameParts[1], out state) && state >= 0 && state <= 2)
+                    CurrentState = (GameState)state;
                 if (gameParts.Length == 4) {
                     if (DateTime.TryParseExact(gameParts[2], "yyyyMMdd", null, System.Globalization.DateTimeStyles.None,
-                        out var res2)) {
-                        LastStepDay = res2;
+                        out var lastStepDay)) {
+                        LastStepDay = lastStepDay;
                     }
                     gameState = gameParts[3];
                 } else if (gameParts.Length == 3) {

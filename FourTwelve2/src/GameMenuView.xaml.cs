@@ -47,23 +47,23 @@ namespace FourTwelve2 {
 
             DetailFrame.BackgroundColor = fbColors.Background;
 
-            var add = DetermineAdditionalMargin();
-            BoardRenderer.Margin = new Thickness(0 + add.Left, 58, 0, 0);
-            var rDouble = FrameExt.Margin;
-            FrameExt.Margin = new Thickness(0, 0, rDouble.Right + add.Right, 0);
-            rDouble = RulesFrame.Margin;
-            RulesFrame.Margin = new Thickness(rDouble.Left + add.Left, rDouble.Top, rDouble.Right + add.Right, rDouble.Bottom);
-            rDouble = BoardRulesFrame.Margin;
-            BoardRulesFrame.Margin = new Thickness(rDouble.Left + add.Left, rDouble.Top, rDouble.Right + add.Right, rDouble.Bottom);
-            rDouble = InfoFrame.Margin;
-            InfoFrame.Margin = new Thickness(rDouble.Left + add.Left, rDouble.Top, rDouble.Right + add.Right, rDouble.Bottom);
+            var additionalMargin = DetermineAdditionalMargin();
+            BoardRenderer.Margin = new Thickness(0 + additionalMargin.Left, 58, 0, 0);
+            var margin = FrameExt.Margin;
+            FrameExt.Margin = new Thickness(0, 0, margin.Right + additionalMargin.Right, 0);
+            margin = RulesFrame.Margin;
+            RulesFrame.Margin = new Thickness(margin.Left + additionalMargin.Left, margin.Top, margin.Right + additionalMargin.Right, margin.Bottom);
+            margin = BoardRulesFrame.Margin;
+            BoardRulesFrame.Margin = new Thickness(margin.Left + additionalMargin.Left, margin.Top, margin.Right + additionalMargin.Right, margin.Bottom);
+            margin = InfoFrame.Margin;
+            InfoFrame.Margin = new Thickness(margin.Left + additionalMargin.Left, margin.Top, margin.Right + additionalMargin.Right, margin.Bottom);
 
-            var rTh = CancelBtn.Padding;
-            CancelBtn.Padding = new Thickness(rTh.Left, rTh.Top, rTh.Right + add.Right, rTh.Bottom);
-            rTh = MenuPane.Padding;
-            MenuPane.Padding = new Thickness(rTh.Left + add.Left, rTh.Top, rTh.Right, rTh.Bottom);
-            rTh = HamIcon.Padding;
-            HamIcon.Padding = new Thickness(rTh.Left + add.Left, rTh.Top, rTh.Right, rTh.Bottom);
+            var padding = CancelBtn.Padding;
+            CancelBtn.Padding = new Thickness(padding.Left, padding.Top, padding.Right + additionalMargin.Right, padding.Bottom);
+            padding = MenuPane.Padding;
+            MenuPane.Padding = new Thickness(padding.Left + additionalMargin.Left, padding.Top, padding.Right, padding.Bottom);
+            padding = HamIcon.Padding;
+            HamIcon.Padding = new Thickness(padding.Left + additionalMargin.Left, padding.Top, padding.Right, padding.Bottom);
 
             // Board composition
             _rndExtensionVariant = new RandomExtensionVariant(boardComposition.Variant);
@@ -77,12 +77,12 @@ namespace FourTwelve2 {
             UpdateGameLabel();
 
             // Menu
-            Label3.Text = AppTexts.BuyVerb;
-            Label4.Text = Label3.Text;
+            BuyLabelText.Text = AppTexts.BuyVerb;
+            BuyLabelShadow.Text = BuyLabelText.Text;
 
             // Expansion variants
-            Indicator1.Count = _boardCount;
-            Indicator1.Position = (int)boardComposition.Model;
+            BoardIndicator.Count = _boardCount;
+            BoardIndicator.Position = (int)boardComposition.Model;
 
             var cmd = new Command<ExtensionVariantChoice>(OnExtensionVariantToggled);
             BtnA.Command = cmd;
@@ -99,8 +99,8 @@ namespace FourTwelve2 {
             BtnR.CommandParameter = ExtensionVariantChoice.Rnd;
 
             var btnFontSize = fontSizes.ButtonLarge;
-            Label1.FontSize = fontSizes.MenuGameLabel;
-            Label2.FontSize = fontSizes.MenuGameLabel;
+            GameLabelText.FontSize = fontSizes.MenuGameLabel;
+            GameLabelShadow.FontSize = fontSizes.MenuGameLabel;
             OdoBtn.FontSize = btnFontSize;
             BtnA.FontSize = btnFontSize;
             BtnB.FontSize = btnFontSize;
@@ -270,7 +270,7 @@ namespace FourTwelve2 {
         private void UpdateMenuTexts() {
             var enumerator = _menuItems.GetEnumerator();
             while (enumerator.MoveNext()) {
-                var item = (MainMenuItem)enumerator.Current;
+                var item = enumerator.Current;
                 switch (item.Id) {
                     case 0: // Play game
                         item.Name = $"🎮 {AppTexts.PlayMenu}";
@@ -300,7 +300,7 @@ namespace FourTwelve2 {
 
             var enumerator = _menuItems.GetEnumerator();
             while (enumerator.MoveNext()) {
-                item = (MainMenuItem)enumerator.Current;
+                item = enumerator.Current;
                 if (item.Id == id) {
                     return item;
                 }
@@ -394,8 +394,8 @@ namespace FourTwelve2 {
             GameRules.UpdateText();
 
             RulesView.IsVisible = true;
-            Label1.Text = AppTexts.ManualMenu;
-            Label2.Text = Label1.Text;
+            GameLabelText.Text = AppTexts.ManualMenu;
+            GameLabelShadow.Text = GameLabelText.Text;
 
             // slide in
             await RulesView.TranslateTo(0, 58, 250);
@@ -407,8 +407,8 @@ namespace FourTwelve2 {
             InfoDialogView.UpdateText();
 
             InfoView.IsVisible = true;
-            Label1.Text = AppTexts.InfoMenu;
-            Label2.Text = Label1.Text;
+            GameLabelText.Text = AppTexts.InfoMenu;
+            GameLabelShadow.Text = GameLabelText.Text;
 
             // slide in
             await InfoView.TranslateTo(0, 58, 250);
@@ -421,10 +421,10 @@ namespace FourTwelve2 {
             BoardRulesView.IsVisible = true;
 
             if (BoardRenderer.BoardComposition.PlayRules.HasDefaultValues())
-                Label1.Text = AppTexts.TitleBoardRules;
+                GameLabelText.Text = AppTexts.TitleBoardRules;
             else
-                Label1.Text = $"{AppTexts.TitleBoardRules} / {BoardRenderer.BoardComposition.PlayRules.ToGameLabel()}";
-            Label2.Text = Label1.Text;
+                GameLabelText.Text = $"{AppTexts.TitleBoardRules} / {BoardRenderer.BoardComposition.PlayRules.ToGameLabel()}";
+            GameLabelShadow.Text = GameLabelText.Text;
 
             // slide in
             await BoardRulesView.TranslateTo(0, 58, 250);
@@ -557,19 +557,19 @@ namespace FourTwelve2 {
             switch (_currentMenuId) {
                 case 0: // Game
                     var strVar = BoardRenderer.BoardComposition.ToString();
-                    Label1.Text = strVar;
+                    GameLabelText.Text = strVar;
                     break;
                 case 3: // Play rules
-                    Label1.Text = AppTexts.ManualMenu;
+                    GameLabelText.Text = AppTexts.ManualMenu;
                     break;
                 case 6: // Board rules
                     if (BoardRenderer.BoardComposition.PlayRules.HasDefaultValues())
-                        Label1.Text = AppTexts.TitleBoardRules;
+                        GameLabelText.Text = AppTexts.TitleBoardRules;
                     else
-                        Label1.Text = $"{AppTexts.TitleBoardRules} / {BoardRenderer.BoardComposition.PlayRules.ToGameLabel()}";
+                        GameLabelText.Text = $"{AppTexts.TitleBoardRules} / {BoardRenderer.BoardComposition.PlayRules.ToGameLabel()}";
                     break;
             }
-            Label2.Text = Label1.Text;
+            GameLabelShadow.Text = GameLabelText.Text;
         }
 
         internal void RenewAppearance() {
@@ -594,8 +594,8 @@ namespace FourTwelve2 {
             BoardRulesDialogView.UpdateText();
 
             _msgBanner?.RenewCulture();
-            Label3.Text = AppTexts.BuyVerb;
-            Label4.Text = Label3.Text;
+            BuyLabelText.Text = AppTexts.BuyVerb;
+            BuyLabelShadow.Text = BuyLabelText.Text;
         }
 
         private void UpdateRulesText() {
@@ -684,12 +684,12 @@ namespace FourTwelve2 {
             if (_boardNames != null)
                 return _boardNames;
 
-            var arr = new List<string>();
+            var names = new List<string>();
             foreach (GameModel model in Enum.GetValues(typeof(GameModel))) {
-                var str= GameVariants.GetName(model);
-                arr.Add(str);
+                var name = GameVariants.GetName(model);
+                names.Add(name);
             }
-            return _boardNames = arr;
+            return _boardNames = names;
         }
 
         #endregion
@@ -723,7 +723,7 @@ namespace FourTwelve2 {
             BoardRenderer.BoardComposition.Model = nextModel;
             BoardRenderer.RenderBoard();
             UpdateGameLabel();
-            Indicator1.Position = (int)nextModel;
+            BoardIndicator.Position = (int)nextModel;
 
             await Task.WhenAll(
                 BoardRenderer.TranslateTo(0, height, 0),

@@ -13,9 +13,9 @@ namespace FourTwelve2
 		public bool HasNoPurchase { get; set; }
 		public bool IsAdsEnabled { get; set; }
 
-		public MessageBanner(FBColors fBColors)
+		public MessageBanner(FBColors fbColors)
 		{
-			_fbColors = fBColors;
+			_fbColors = fbColors;
 			_label = new Label
 			{
 				HorizontalOptions = LayoutOptions.Center, Margin = new Thickness(10),

@@ -180,9 +180,9 @@ namespace FourTwelve2
         /// </summary>
         public void RestoreButtons()
         {
-            var maxCrosses = _engine.GetBoardComposition(0).PlayRules.MissesToGameOver;
+            var maxMisses = _engine.GetBoardComposition(0).PlayRules.MissesToGameOver;
             var setFields = 0;
-            for (var i = 0; i < maxCrosses; ++i)
+            for (var i = 0; i < maxMisses; ++i)
             {
                 var isSet = _engine.IsMissedSet(0, 900 + i);
                 if (isSet)

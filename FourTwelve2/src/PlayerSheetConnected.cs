@@ -147,8 +147,7 @@ namespace FourTwelve2
                 return GameTransition.None;
             }
             Crosses.RemoveAt(index);
-            int fieldMark;
-            fieldMark = -1;
+            int fieldMark = -1;
             if (fieldValue == 11)  // Letztes cross im Wertefeld klicken.
             {
                 if (Crosses.Remove(field - 1))
