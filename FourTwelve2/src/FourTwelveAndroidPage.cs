@@ -86,17 +86,17 @@ namespace FourTwelve2
 
             Thickness rowsmargin = DetermineAdditionalMargin();
 
-            int[] heightspuz = new int[] { 100, 200, 300, 400 };
+            int[] fieldClasses = new int[] { 100, 200, 300, 400 };
             for (int rowidx = 0; rowidx < 4; ++rowidx)
             {
-                ColorRowViewAndroid2 rowview = new ColorRowViewAndroid2(variant.RowModels[rowidx], _command!, heightspuz[rowidx], Settings, FontSizes, FbColors, rowsmargin, ConnectedFieldsProxy);
+                ColorRowViewAndroid2 rowview = new ColorRowViewAndroid2(variant.RowModels[rowidx], _command!, fieldClasses[rowidx], Settings, FontSizes, FbColors, rowsmargin, ConnectedFieldsProxy);
                 _rowViews![rowidx] = rowview;
                 View view = rowview.Root;
                 view.Margin = new Thickness(0, 1);
                 Root.Children.Add(view, 0, rowidx);
             }
 
-            PopulateBoard2(variant);
+            PopulatePointsRow(variant);
             ReserveSpaceForAds();
         }
 
@@ -226,7 +226,7 @@ namespace FourTwelve2
         }
 
 
-        private void PopulateBoard2(GameVariant variant)
+        private void PopulatePointsRow(GameVariant variant)
         {
             Grid grid = Root!;
 
@@ -243,7 +243,6 @@ namespace FourTwelve2
             StackLayout labelsPlaceHolder = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.Fill };
             labelsPlaceHolder.Children.Add(_lblCurrentGame);
             labelsPlaceHolder.Children.Add(_lblPu);
-            Label? autor = null!;
 
 #pragma warning disable CA2000 // Objekte verwerfen, bevor Bereich verloren geht
             _lblEq = new Label
@@ -255,8 +254,7 @@ namespace FourTwelve2
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Center
             };
-            autor = _lblEq;
-            _lblsForeground.Add(autor);
+            _lblsForeground.Add(_lblEq);
 
             _lblMinus = new Label
             {
@@ -267,8 +265,7 @@ namespace FourTwelve2
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Center
             };
-            autor = _lblMinus;
-            _lblsForeground.Add(autor);
+            _lblsForeground.Add(_lblMinus);
 
             _missedContentView = new MissedContentViewAndroid(_engine, FbColors, FontSizes, _command)
             {
@@ -310,8 +307,7 @@ namespace FourTwelve2
                     HorizontalTextAlignment = TextAlignment.Center,
                     Margin = new Thickness(0)
                 };
-                autor = lblCmpResult;
-                _lblsPunkte[i] = autor;
+                _lblsPunkte[i] = lblCmpResult;
 
                 Frame frCmpResult = new Frame
                 {
@@ -320,7 +316,7 @@ namespace FourTwelve2
                     HasShadow = false,
                     Padding = frCmpMargin,
                     HeightRequest = 50,
-                    Content = autor,
+                    Content = lblCmpResult,
                     BorderColor = lblBorderColor
                 };
                 _framesPunkte![i] = frCmpResult;

@@ -69,7 +69,7 @@ namespace FourTwelve2
                     CornerRadius = 20
                 };
 
-            effectFrame.SizeChanged += Fr_SizeChanged;
+            effectFrame.SizeChanged += EffectFrame_SizeChanged;
 
             var showContent = new Grid
             {
@@ -81,7 +81,7 @@ namespace FourTwelve2
             };
 
             var tapImageBtn = new Command(ToggleProductInfo);
-            var gestureToogleInfo = new TapGestureRecognizer { Command = tapImageBtn };
+            var gestureToggleInfo = new TapGestureRecognizer { Command = tapImageBtn };
 
             var fillRect = new BoxView
             {
@@ -133,7 +133,7 @@ namespace FourTwelve2
                     Spans = { text, end, endofMessage }
                 };
 
-                var _descLabel = new Label
+                var descLabel = new Label
                 {
                     Margin = new Thickness(6),
                     FormattedText = formatted,
@@ -145,7 +145,7 @@ namespace FourTwelve2
 
                 var scrollV = new ScrollView
                 {
-                    Content =  _descLabel
+                    Content =  descLabel
                 };
 
                 showContent.Children.Add(scrollV, 0, 1);
@@ -179,15 +179,15 @@ namespace FourTwelve2
                     };
                     showContent.Children.Add(buttonInfo);
                     label.Opacity = 0;
-                    buttonInfo.GestureRecognizers.Add(gestureToogleInfo);
-                    fillRect.GestureRecognizers.Add(gestureToogleInfo);
+                    buttonInfo.GestureRecognizers.Add(gestureToggleInfo);
+                    fillRect.GestureRecognizers.Add(gestureToggleInfo);
                 }
 
                 showContent.Children.Add(scrollV, 0, 1);
                 _descriptionLabel = label;
             }
 
-            var lable01 = new Label
+            var nameShadowLabel = new Label
             {
                 Opacity = 0.25,
                 Margin = new Thickness(13, 12, 0, 0),
@@ -198,9 +198,9 @@ namespace FourTwelve2
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Start
             };
-            showContent.Children.Add(lable01);
+            showContent.Children.Add(nameShadowLabel);
 
-            var lable02 = new Label
+            var nameHighlightLabel = new Label
             {
                 TextColor = Color.White,
                 Margin = new Thickness(5, 7, 0, 0),
@@ -211,9 +211,9 @@ namespace FourTwelve2
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Start
             };
-            showContent.Children.Add(lable02);
+            showContent.Children.Add(nameHighlightLabel);
 
-            var lable03 = new Label
+            var nameLabel = new Label
             {
                 Margin = new Thickness(4, 6, 0, 0),
                 TextColor = Color.Black,
@@ -225,9 +225,9 @@ namespace FourTwelve2
                 VerticalOptions = LayoutOptions.Start
             };
 
-            lable03.GestureRecognizers.Add(gestureToogleInfo);
+            nameLabel.GestureRecognizers.Add(gestureToggleInfo);
 
-            showContent.Children.Add(lable03);
+            showContent.Children.Add(nameLabel);
 
             effectFrame.Content = showContent;
             grid.Children.Add(effectFrame, 1, 1);
@@ -244,10 +244,9 @@ namespace FourTwelve2
                 BackgroundColor = Color.White,
                 Padding = new Thickness(3, 1)
             };
-            var okLable = new Frame { CornerRadius = 20, Content = _buyOkLabel, BackgroundColor = Color.White, BorderColor = Color.White, VerticalOptions = LayoutOptions.End, HorizontalOptions = LayoutOptions.FillAndExpand, Margin = new Thickness(3, 0, 3, 3), Padding = 0, HasShadow = false, IsVisible = false, Opacity = 0.8 };
-            _buyOkFrame = okLable;
+            _buyOkFrame = new Frame { CornerRadius = 20, Content = _buyOkLabel, BackgroundColor = Color.White, BorderColor = Color.White, VerticalOptions = LayoutOptions.End, HorizontalOptions = LayoutOptions.FillAndExpand, Margin = new Thickness(3, 0, 3, 3), Padding = 0, HasShadow = false, IsVisible = false, Opacity = 0.8 };
 
-            showContent.Children.Add(okLable, 0, 1);
+            showContent.Children.Add(_buyOkFrame, 0, 1);
 
             if (product?.CanBuy ?? false)
             {
@@ -292,17 +291,17 @@ namespace FourTwelve2
 
 
 
-                var x = _priceView = new AnimatedPriceView(product?.Price)
+                _priceView = new AnimatedPriceView(product?.Price)
                 {
                     InputTransparent = true
                 };
 
-                Grid.SetRow(x, 1);
-                Grid.SetRowSpan(x, 2);
-                Grid.SetColumnSpan(x, 2);
-                Grid.SetColumn(x, 1);
+                Grid.SetRow(_priceView, 1);
+                Grid.SetRowSpan(_priceView, 2);
+                Grid.SetColumnSpan(_priceView, 2);
+                Grid.SetColumn(_priceView, 1);
 
-                grid.Children.Add(x);
+                grid.Children.Add(_priceView);
             }
             else if (product != null)
             {
@@ -316,7 +315,7 @@ namespace FourTwelve2
         }
 
         /// <summary>
-        /// Шоу мор детаил из-за фрейма
+        /// Swaps the description and the image.
         /// </summary>
         private void ToggleProductInfo(object obj)
         {
@@ -341,11 +340,11 @@ namespace FourTwelve2
 
         protected override void OnBindingContextChanged()
         {
-            var _old_model = CurrentProduct;
+            var oldProduct = CurrentProduct;
 
-            if (_old_model != null)
+            if (oldProduct != null)
             {
-                UnhookHandlers(_old_model);
+                UnhookHandlers(oldProduct);
             }
 
             var product = this.BindingContext as Product;
@@ -389,24 +388,24 @@ namespace FourTwelve2
         {
             if (_isBusyIndicator != null)
             {
-                bool is_busy = product.IsBusy;
+                bool isBusy = product.IsBusy;
 
-                _isBusyIndicator.IsRunning = is_busy;
-                _buyBoxView.IsVisible = !is_busy && product.CanBuy;
+                _isBusyIndicator.IsRunning = isBusy;
+                _buyBoxView.IsVisible = !isBusy && product.CanBuy;
                 _priceView.IsVisible = _buyBoxView.IsVisible;
 
-                if (is_busy)
+                if (isBusy)
                     _priceView.StopAnimation();
 
                 _buyOkLabel.IsVisible = product != null
-                    && !is_busy
+                    && !isBusy
                     && !_buyOkLabel.IsVisible
                     && product.CanBuy == false;
                 if (_buyOkFrame != null) _buyOkFrame.IsVisible = _buyOkLabel.IsVisible;
             }
         }
 
-        void Fr_SizeChanged(object sender, EventArgs e)
+        void EffectFrame_SizeChanged(object sender, EventArgs e)
         {
             if (_priceView != null)
             {

@@ -13,8 +13,8 @@ namespace FourTwelve2
 		private Label _appInfoLabel;
 		private int _tappedInfoCount;
 
-		private Grid Grid1 { get; set; }
-		private Grid Grid2 { get; set; }
+		private Grid PageGrid { get; set; }
+		private Grid SettingsGrid { get; set; }
 		private ScrollView ScrollV { get; set; }
 		private Picker LangPicker { get; set; }
 		private Switch DarkStyleSwitch { get; set; }
@@ -51,7 +51,7 @@ namespace FourTwelve2
 		{
 			int rowCount = 0;
 
-			Grid grid = Grid1 = new Grid()
+			Grid grid = PageGrid = new Grid()
 			{
 				BackgroundColor = FbColors.Background,
 				Padding = new Thickness(0),
@@ -115,7 +115,7 @@ namespace FourTwelve2
 
 		private View CreateSettingsContent()
 		{
-			Grid grid = Grid2 = new Grid()
+			Grid grid = SettingsGrid = new Grid()
 			{
 				BackgroundColor = FbColors.Background,
 				Padding = new Thickness(0),
@@ -152,7 +152,7 @@ namespace FourTwelve2
 				grid.Children.Add(lblLang, 3, rowCount);
 
 				var pickerLang = LangPicker = new Picker();
-				pickerLang.SelectedIndexChanged += Picker1_SelectedIndexChanged;
+				pickerLang.SelectedIndexChanged += LangPicker_SelectedIndexChanged;
 				pickerLang.VerticalOptions = LayoutOptions.Center;
 				pickerLang.FontFamily = Globals.DefaultFont;
 				pickerLang.TextColor = FbColors.Foreground;
@@ -168,9 +168,9 @@ namespace FourTwelve2
 				FillLabel(lblSwitch, AppTexts.LabelDarkStyle, boxSize);
 				grid.Children.Add(lblSwitch, 3, rowCount);
 
-				var switch1 = DarkStyleSwitch = new Switch();
-				FillSwitch(switch1, Gray, colorBlue, "darkstyle");
-				grid.Children.Add(switch1, 1, rowCount);
+				var settingSwitch = DarkStyleSwitch = new Switch();
+				FillSwitch(settingSwitch, Gray, colorBlue, "darkstyle");
+				grid.Children.Add(settingSwitch, 1, rowCount);
 				rowCount++;
 			}
 			{
@@ -178,9 +178,9 @@ namespace FourTwelve2
 				FillLabel(lblSwitch, AppTexts.LabelCrosses, boxSize);
 				grid.Children.Add(lblSwitch, 3, rowCount);
 
-				var switch1 = CrossesSwitch = new Switch();
-				FillSwitch(switch1, Gray, colorBlue, "crosses");
-				grid.Children.Add(switch1, 1, rowCount);
+				var settingSwitch = CrossesSwitch = new Switch();
+				FillSwitch(settingSwitch, Gray, colorBlue, "crosses");
+				grid.Children.Add(settingSwitch, 1, rowCount);
 				rowCount++;
 			}
 			{
@@ -188,9 +188,9 @@ namespace FourTwelve2
 				FillLabel(lblSwitch, AppTexts.LabelDisableUndo, boxSize);
 				grid.Children.Add(lblSwitch, 3, rowCount);
 
-				var switch1 = UndoEnabledSwitch = new Switch();
-				FillSwitch(switch1, Gray, colorBlue, "disableundo");
-				grid.Children.Add(switch1, 1, rowCount);
+				var settingSwitch = UndoEnabledSwitch = new Switch();
+				FillSwitch(settingSwitch, Gray, colorBlue, "disableundo");
+				grid.Children.Add(settingSwitch, 1, rowCount);
 				rowCount++;
 			}
 			{
@@ -198,9 +198,9 @@ namespace FourTwelve2
 				FillLabel(lblSwitch, AppTexts.LabelAccessibility, boxSize);
 				grid.Children.Add(lblSwitch, 3, rowCount);
 
-				var switch1 = AccessibilitySwitch = new Switch();
-				FillSwitch(switch1, Gray, colorBlue, "accessibility");
-				grid.Children.Add(switch1, 1, rowCount);
+				var settingSwitch = AccessibilitySwitch = new Switch();
+				FillSwitch(settingSwitch, Gray, colorBlue, "accessibility");
+				grid.Children.Add(settingSwitch, 1, rowCount);
 				rowCount++;
 			}
             {
@@ -208,9 +208,9 @@ namespace FourTwelve2
 				FillLabel(lblSwitch, AppTexts.LabelSoundEffects, boxSize);
 				grid.Children.Add(lblSwitch, 3, rowCount);
 
-				var switch1 = SoundEffectsSwitch = new Switch();
-				FillSwitch(switch1, Gray, colorBlue, "soundeffects");
-				grid.Children.Add(switch1, 1, rowCount);
+				var settingSwitch = SoundEffectsSwitch = new Switch();
+				FillSwitch(settingSwitch, Gray, colorBlue, "soundeffects");
+				grid.Children.Add(settingSwitch, 1, rowCount);
 				rowCount++;
 			}
 			{
@@ -226,7 +226,7 @@ namespace FourTwelve2
 				grid.Children.Add(lblSize, 3, rowCount);
 
 				var picker = FontSizePicker = new Picker();
-				picker.SelectedIndexChanged += Picker2_SelectedIndexChanged;
+				picker.SelectedIndexChanged += FontSizePicker_SelectedIndexChanged;
 				picker.VerticalOptions = LayoutOptions.Center;
 				picker.FontFamily = Globals.DefaultFont;
 				picker.TextColor = FbColors.Foreground;
@@ -238,8 +238,8 @@ namespace FourTwelve2
 			}
 			{
 				var lblAppInfo = _appInfoLabel = new Label();
-				var tapGestureBackRecognizer = new TapGestureRecognizer() { Command = new MvvmHelpers.Commands.Command(OnAppInfoTapped) };
-				lblAppInfo.GestureRecognizers.Add(tapGestureBackRecognizer);
+				var tapGestureInfoRecognizer = new TapGestureRecognizer() { Command = new MvvmHelpers.Commands.Command(OnAppInfoTapped) };
+				lblAppInfo.GestureRecognizers.Add(tapGestureInfoRecognizer);
 
 				FillLabel(lblAppInfo, GetAppInformation(), boxSize);
 				lblAppInfo.TextColor = Color.Gray;
@@ -280,7 +280,7 @@ namespace FourTwelve2
 				}
 
 				int adYear = App.AdYear;
-				var ageRange = (AgeRange)(DependencyService.Get<IAdsService>()?.GetAgeRange(adYear) ?? 0);
+				var ageRange = DependencyService.Get<IAdsService>()?.GetAgeRange(adYear) ?? AgeRange.Unknown;
 				var adsConfiguration = $"User: {userTxt.ToUpperInvariant()}  Ads: {ageRange}";
 
 				var screen = $"{App.ScreenDpi} {App.Density:F3} {App.ScaledDensity:F3}";
@@ -310,25 +310,25 @@ namespace FourTwelve2
 			label.Padding = new Thickness(10);
 		}
 
-		private void FillSwitch(Switch switch1, Color onColor, Color thumbColor, string automationId)
+		private void FillSwitch(Switch settingSwitch, Color onColor, Color thumbColor, string automationId)
 		{
-			switch1.AutomationId = automationId;
-			switch1.VerticalOptions = LayoutOptions.Center;
-			switch1.Margin = new Thickness(10);
-			switch1.ThumbColor = thumbColor;
-			switch1.OnColor = onColor;
-			switch1.Toggled += Switch1_Toggled;
+			settingSwitch.AutomationId = automationId;
+			settingSwitch.VerticalOptions = LayoutOptions.Center;
+			settingSwitch.Margin = new Thickness(10);
+			settingSwitch.ThumbColor = thumbColor;
+			settingSwitch.OnColor = onColor;
+			settingSwitch.Toggled += Switch_Toggled;
 		}
-		private void Switch1_Toggled(object sender, ToggledEventArgs e)
+		private void Switch_Toggled(object sender, ToggledEventArgs e)
 		{
 			if (_inOnAppearing)
 			{
 				return;
 			}
 
-			var switch1 = (Switch)sender;
+			var settingSwitch = (Switch)sender;
 			var userSettings = DependencyService.Get<IUserSettings>();
-			switch (switch1.AutomationId)
+			switch (settingSwitch.AutomationId)
 			{
 				case ("darkstyle"):
 					{
@@ -402,7 +402,7 @@ namespace FourTwelve2
 			MessagingCenter.Send(this, "WaitingForSettingsPage", Culture);
 		}
 
-		private void Picker1_SelectedIndexChanged(object sender, EventArgs e)
+		private void LangPicker_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			if (_inOnAppearing)
 				return;
@@ -413,7 +413,7 @@ namespace FourTwelve2
 			MessagingCenter.Send(this, "WaitingForSettingsPage", Culture);
 		}
 
-		private void Picker2_SelectedIndexChanged(object sender, EventArgs e)
+		private void FontSizePicker_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			if (_inOnAppearing)
 			{
@@ -470,14 +470,14 @@ namespace FourTwelve2
 			var onColor = darkStyleSwitch ? Color.Gainsboro : Color.DimGray;
 			var thumbColor = pageColorBlue;
 
-			foreach (var switch1 in new[] { AccessibilitySwitch, CrossesSwitch, DarkStyleSwitch, SoundEffectsSwitch, UndoEnabledSwitch })
+			foreach (var settingSwitch in new[] { AccessibilitySwitch, CrossesSwitch, DarkStyleSwitch, SoundEffectsSwitch, UndoEnabledSwitch })
 			{
-				switch1.ThumbColor = thumbColor;
-				switch1.OnColor = onColor;
+				settingSwitch.ThumbColor = thumbColor;
+				settingSwitch.OnColor = onColor;
 			}
 
-			this.Grid1.BackgroundColor = fbColors.Background;
-			this.Grid2.BackgroundColor = fbColors.Background;
+			this.PageGrid.BackgroundColor = fbColors.Background;
+			this.SettingsGrid.BackgroundColor = fbColors.Background;
 			this.ScrollV.BackgroundColor = fbColors.Background;
 		}
 
