@@ -25,11 +25,11 @@ namespace FourTwelve2.Droid
             try
             {
                 if( gameStatistic == null ) return false;
-                IUserSettings us = DependencyService.Get<IUserSettings>( DependencyFetchTarget.GlobalInstance );
+                IUserSettings userSettings = DependencyService.Get<IUserSettings>( DependencyFetchTarget.GlobalInstance );
 
                 string userId = GetUserId();
                 // A missing settings service gives an empty culture instead of stopping the send.
-                string culture = us?.GetSelectedLanguage() ?? string.Empty;
+                string culture = userSettings?.GetSelectedLanguage() ?? string.Empty;
                 string features = DetermineEnabledFeatures( featureService );
                 HttpContent content = new StringContent( CreateJsonGameStatistic( gameStatistic, userId, culture, features ), Encoding.UTF8, "application/json" );
 
@@ -68,20 +68,20 @@ namespace FourTwelve2.Droid
                         {
                             if( ! string.IsNullOrEmpty( srvResp ) )
                             {
-                                PutStatisticResponse pResp = JsonConvert.DeserializeObject<PutStatisticResponse>( srvResp );
-                                if( pResp != null )
+                                PutStatisticResponse statisticResponse = JsonConvert.DeserializeObject<PutStatisticResponse>( srvResp );
+                                if( statisticResponse != null )
                                 {
                                     // A missing or zero interval in the reply keeps the stored
                                     // interval.
-                                    if( pResp.SendInterval != 0 )
+                                    if( statisticResponse.SendInterval != 0 )
                                     {
-                                        us.SetSendInterval( pResp.SendInterval );
+                                        userSettings.SetSendInterval( statisticResponse.SendInterval );
                                     }
 
                                     // MsgId and Msg are stored even when absent from the reply, so
                                     // they overwrite earlier values with 0 and null.
-                                    us.SetServerMsgId( pResp.MsgId );
-                                    us.SetServerMsg( pResp.Msg );
+                                    userSettings.SetServerMsgId( statisticResponse.MsgId );
+                                    userSettings.SetServerMsg( statisticResponse.Msg );
                                 }
                             }
                         }
@@ -283,8 +283,8 @@ namespace FourTwelve2.Droid
 
         private string GetUserId()
         {
-            IUserSettings us = DependencyService.Get<IUserSettings>( DependencyFetchTarget.GlobalInstance );
-            return us.EnsureUserId();
+            IUserSettings userSettings = DependencyService.Get<IUserSettings>( DependencyFetchTarget.GlobalInstance );
+            return userSettings.EnsureUserId();
         }
     }
 }

@@ -51,10 +51,8 @@ namespace FourTwelve2.Droid
             try
             {
                 App.ScreenDpi = (int) dm.DensityDpi;
-                float den = dm.Density;
-                float sden = dm.ScaledDensity;
-                App.Density = den;
-                App.ScaledDensity = sden;
+                App.Density = dm.Density;
+                App.ScaledDensity = dm.ScaledDensity;
             }
             catch (System.Exception)
             {
@@ -95,16 +93,16 @@ namespace FourTwelve2.Droid
 
         private void HideNavigation()
         {
-            if ((int) Build.VERSION.SdkInt >= 30)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
                 // Hide the navigation buttons programmatically for Android 11
-                var ctr = this.Window.InsetsController;
+                var insetsController = this.Window.InsetsController;
                 // InsetsController can be null, in which case nothing is hidden.
-                if (ctr != null)
+                if (insetsController != null)
                 {
                     // A swipe brings the bars back temporarily.
-                    ctr.SystemBarsBehavior = (int) WindowInsetsControllerBehavior.ShowTransientBarsBySwipe;
-                    ctr.Hide(WindowInsets.Type.NavigationBars());
+                    insetsController.SystemBarsBehavior = (int) WindowInsetsControllerBehavior.ShowTransientBarsBySwipe;
+                    insetsController.Hide(WindowInsets.Type.NavigationBars());
                 }
             }
             else

@@ -19,7 +19,7 @@ namespace FourTwelve2.Droid
 
         protected override void OnCreate( Bundle savedInstanceState )
         {
-            if( App.ApiLevel < 30 )
+            if( App.ApiLevel < (int)BuildVersionCodes.R )
             {
                 HideNavigation();
                 Window.AddFlags( WindowManagerFlags.Fullscreen | WindowManagerFlags.KeepScreenOn );
@@ -69,15 +69,15 @@ namespace FourTwelve2.Droid
 
         private void HideNavigation()
         {
-            if( (int)Build.VERSION.SdkInt >= 30 )
+            if( Build.VERSION.SdkInt >= BuildVersionCodes.R )
             {
-                var wndICtrl = Window.InsetsController;
-                if( wndICtrl != null )
+                var insetsController = Window.InsetsController;
+                if( insetsController != null )
                 {
-                    wndICtrl.SystemBarsBehavior = (Int32)WindowInsetsControllerBehavior.ShowTransientBarsBySwipe;
+                    insetsController.SystemBarsBehavior = (Int32)WindowInsetsControllerBehavior.ShowTransientBarsBySwipe;
 
                     // https://developer.android.com/reference/android/view/WindowInsetsController.html#hide(int)
-                    wndICtrl.Hide( WindowInsets.Type.NavigationBars() );
+                    insetsController.Hide( WindowInsets.Type.NavigationBars() );
                 }
             }
             else
