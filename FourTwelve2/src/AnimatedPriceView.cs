@@ -39,7 +39,7 @@ namespace FourTwelve2
             Color = SKColors.White,
             Typeface = SKTypeface.FromFamilyName("")
         };
-        private readonly SKPaint blueStrokePaint = new SKPaint
+        private readonly SKPaint darkRedStrokePaint = new SKPaint
         {
             Style = SKPaintStyle.Stroke,
             Color = SKColors.DarkRed,

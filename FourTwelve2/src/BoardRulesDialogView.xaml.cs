@@ -72,13 +72,13 @@ namespace FourTwelve2
 
 			LblCrosses.TextColor = Color.White;
 			LblRows.TextColor = Color.White;
-			GridCell1.BackgroundColor = Color.FromHex("#444");
-			GridCell2.BackgroundColor = GridCell1.BackgroundColor;
-			GridCell3.BackgroundColor = GridCell1.BackgroundColor;
+			CrossesCell.BackgroundColor = Color.FromHex("#444");
+			RowsCell.BackgroundColor = CrossesCell.BackgroundColor;
+			MissesCell.BackgroundColor = CrossesCell.BackgroundColor;
 
-			GridCell1.Margin = new Thickness(0, 0, 0, 2);
-			GridCell2.Margin = GridCell1.Margin;
-			GridCell3.Margin = GridCell1.Margin;
+			CrossesCell.Margin = new Thickness(0, 0, 0, 2);
+			RowsCell.Margin = CrossesCell.Margin;
+			MissesCell.Margin = CrossesCell.Margin;
 
 			foreach (RadioButton r in radios)
 			{

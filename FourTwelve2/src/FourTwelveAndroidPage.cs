@@ -52,7 +52,7 @@ namespace FourTwelve2
 
         protected override ColorRowViewBase[] CreateRowViews()
         {
-            _rowViews = new ColorRowViewAndroid2[4];
+            _rowViews = new ColorRowViewAndroid2[Game.RowCount];
             return _rowViews;
         }
 
@@ -69,7 +69,7 @@ namespace FourTwelve2
             GridLength stdrowheight = new GridLength(1, GridUnitType.Star);
 
             // Die zunächst normalen Zeilen
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < Game.RowCount; ++i)
             {
                 Root.RowDefinitions.Add(new RowDefinition { Height = stdrowheight });
             }
@@ -87,7 +87,7 @@ namespace FourTwelve2
             Thickness rowsmargin = DetermineAdditionalMargin();
 
             int[] fieldClasses = new int[] { 100, 200, 300, 400 };
-            for (int rowidx = 0; rowidx < 4; ++rowidx)
+            for (int rowidx = 0; rowidx < Game.RowCount; ++rowidx)
             {
                 ColorRowViewAndroid2 rowview = new ColorRowViewAndroid2(variant.RowModels[rowidx], _command!, fieldClasses[rowidx], Settings, FontSizes, FbColors, rowsmargin, ConnectedFieldsProxy);
                 _rowViews![rowidx] = rowview;
@@ -289,7 +289,7 @@ namespace FourTwelve2
             List<Frame> framesCmpResult = new List<Frame>(4);
 
             // CmpResult
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < Game.RowCount; ++i)
             {
                 Color lblBorderColor = variant.RowModels[i].GetColor();
                 Label lblCmpResult = new Label
@@ -601,7 +601,7 @@ namespace FourTwelve2
             _btnNewGame!.TextColor = FbColors.Foreground;
             _btnNewGame!.BackgroundColor = FbColors.Background;
 
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < Game.RowCount; ++i)
             {
                 _rowViews![i].RenewAppearance();
             }
@@ -610,7 +610,7 @@ namespace FourTwelve2
 
             RestoreButtons();
 
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < Game.RowCount; ++i)
             {
                 Color lblBorderColor = variant.RowModels[i].GetColor();
                 Frame? frCur = _framesPunkte![i];

@@ -323,7 +323,7 @@ namespace FourTwelve2
         private void UpdatePoints()
         {
             var score = _engine.GetScore(0);
-            for (int row = 0; row < 4; ++row)
+            for (int row = 0; row < Game.RowCount; ++row)
             {
                 _lblsPunkte[row]!.Text = PointsText(score.RowScores[row]);
             }

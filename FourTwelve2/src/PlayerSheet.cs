@@ -61,7 +61,7 @@ namespace FourTwelve2
         public PlayerSheet(BoardComposition composition)
         {
             _playRules = composition.PlayRules;
-            Crosses = new List<int>(FieldsPerRow * 4 + MaxMisses);
+            Crosses = new List<int>(FieldsPerRow * Game.RowCount + MaxMisses);
             Score = new PlayerScore();
         }
         internal bool IsUndo(int field)
@@ -305,7 +305,7 @@ namespace FourTwelve2
                 return;
             }
             var markFields = crossesSerialized.Split(',');
-            var maxIndex = MaxMisses + FieldsPerRow * 4;
+            var maxIndex = MaxMisses + FieldsPerRow * Game.RowCount;
             var knownFieldValues = new HashSet<int>();
             // Replay stops at the first entry that fails to parse, is out of range, repeats or is
             // refused, and earlier entries stay. An entry that the replay has already crossed
